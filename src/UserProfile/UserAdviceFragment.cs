@@ -1,0 +1,46 @@
+using Android.OS;
+using Android.Views;
+using Android.Widget;
+using AndroidX.Fragment.App;
+using AndroidX.RecyclerView.Widget;
+using IxroRia.Utilities;
+using RotoGrinders.Core.Models;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using AndroidX.Navigation;
+using Xamarin.Essentials;
+
+namespace IxroRia.UserProfile
+{
+    public class UserAdviceFragment : Fragment
+    {
+        EBUser mUser;
+        RecyclerView mRecyclerView;
+        RecyclerView.LayoutManager mLayoutManager;
+        EBAdviceObject myAdviceObject;
+        ProgressBar mProgressBar;
+        public List<EBAdvice> myAdvice = new List<EBAdvice>();
+
+        public UserAdviceFragment(EBUser user) {
+            mUser = user;
+        }
+
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            var defaultView = inflater.Inflate(Resource.Layout.fragment_user_advice, container, false);
+            mProgressBar = defaultView.FindViewById<ProgressBar>(Resource.Id.progress_advice_bar);
+            getAdviceData();
+            mRecyclerView = defaultView.FindViewById<RecyclerView>(Resource.Id.rv_advice);
+            return defaultView;
+        }
+
+        async void getAdviceData() {
+            mProgressBar.Visibility = ViewStates.Visible;
+            myAdviceObject = await Task.Run(() => Utils.getAdviceByUser(mUser));
+            myAdvice = myAdviceObject.data;
+            mLayoutManager = new LinearLayoutManager(this.Activity);
+            mRecyclerView.SetLayoutManager(mLayoutManager);
+            mProgressBar.Visibility = ViewStates.Gone;
+        }
+    }
+}
