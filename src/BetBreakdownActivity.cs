@@ -6,7 +6,7 @@ using AndroidX.AppCompat.App;
 using AndroidX.Fragment.App;
 using IxroRia.BetBreakdown;
 using Newtonsoft.Json;
-using RotoGrinders.Core.Models;
+using JallaTra.Core.Models;
 
 namespace IxroRia
 {

@@ -3,15 +3,14 @@ using Android.Graphics;
 using Android.Content;
 using Android.Webkit;
 using Java.Lang;
-using IxroRia.Network;
-using RotoGrinders.Core.Networking.Shared;
-using RotoGrinders.Core.Models;
+using JallaTra.Core.Models;
 
 
 namespace IxroRia
 {
     public static class Constants
     {
+        public const string ANIMATION_VIEW_COUNT = "ANIMATION_VIEW_COUNT";
         public static class Colors
         {
             /// <summary>

@@ -9,7 +9,7 @@ using IxroRia.Classes.BetBreakdown;
 using IxroRia.Classes.UI.Games;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using RotoGrinders.Core.Models;
+using JallaTra.Core.Models;
 using Square.Picasso;
 using IxroRia.FutureGames;
 using IxroRia.Utilities;

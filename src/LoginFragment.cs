@@ -9,9 +9,8 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using AndroidX.AppCompat.App;
-using RotoGrinders.Core.Data;
-using RotoGrinders.Core.Models;
-using RotoGrinders.Core.Networking;
+using JallaTra.Core.Data;
+using JallaTra.Core.Models;
 using IxroRia.Utilities;
 
 namespace IxroRia

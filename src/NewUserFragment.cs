@@ -56,9 +56,8 @@ namespace IxroRia
                 // tasks.
                 var responseString = task.Result.Content.ReadAsStringAsync().Result;
                 bool success;
-                // Any response mentioning "errors" is treated as a failure, whatever the status
-                // code.
-                if (responseString.Contains("errors"))
+                // A refused or unsent request, or any response mentioning "errors", is a failure.
+                if (!task.Result.IsSuccessStatusCode || responseString.Contains("errors"))
                 {
                     success = false;
                 } else

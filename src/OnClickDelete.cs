@@ -2,7 +2,7 @@ using System;
 using Android.Widget;
 using Android.Views;
 using Android.App;
-using RotoGrinders.Core.Models;
+using JallaTra.Core.Models;
 using AndroidX.RecyclerView.Widget;
 using System.Threading.Tasks;
 

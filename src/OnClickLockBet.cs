@@ -1,6 +1,6 @@
 using System;
 using Android.Views;
-using RotoGrinders.Core.Models;
+using JallaTra.Core.Models;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.AppCompat.App;
 

@@ -3,7 +3,7 @@ using Android.App;
 using Android.Content;
 using Android.Views;
 using Newtonsoft.Json;
-using RotoGrinders.Core.Models;
+using JallaTra.Core.Models;
 
 namespace IxroRia
 {

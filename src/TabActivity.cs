@@ -191,7 +191,7 @@ namespace IxroRia
 
         public async Task<JallaTra.Core.Models.EBTokenObject> getObreRaToken()
         {
-            string url = "https://api.sportsapp.example";
+            string url = Utils.ServerUrl("https://api.sportsapp.example");
 
             string json = Newtonsoft.Json.JsonConvert.SerializeObject(new { ip_address = ipAddress }, DefaultSerializerSettings);
             using (System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient())
@@ -356,7 +356,7 @@ namespace IxroRia
 
         public async Task<bool> login(string username, string password_text)
         {
-            string url = "https://api.sportsapp.example";
+            string url = Utils.ServerUrl("https://api.sportsapp.example");
 
             JallaTra.Core.Models.EBLogin mLogin = new JallaTra.Core.Models.EBLogin();
 
@@ -633,6 +633,7 @@ namespace IxroRia
             {
                 mPopupWindow.Dismiss();
             };
+            mPopupWindow.ShowAtLocation(FindViewById<View>(Resource.Id.nav_view), GravityFlags.Center, 0, 0);
         }
         void PopupOk_Click(object sender, EventArgs args)
         {

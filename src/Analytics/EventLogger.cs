@@ -5,8 +5,7 @@ namespace IxroRia.Analytics
     using Android.OS;
     using Android.Util;
     using Firebase.Analytics;
-    using IxroRia.Network;
-    using RotoGrinders.Core.Models;
+    using JallaTra.Core.Models;
 
     public class EventLogger
 	{

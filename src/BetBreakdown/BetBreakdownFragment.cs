@@ -174,6 +174,9 @@ namespace IxroRia.BetBreakdown
             {
 
                 progressBar.Visibility = ViewStates.Gone;
+                var adviceAdapter = new AdviceAdapter(this.adviceData.data, true, Activity);
+                adviceAdapter.ItemClick += OnItemClick;
+                mAdviceRecyclerView.SetAdapter(adviceAdapter);
                 mAdviceRecyclerView.SetLayoutManager(mAdviceLayoutManager);
             });
 

@@ -90,7 +90,7 @@ namespace IxroRia.BetBreakdown
         private async void postAdvice()
         {
             
-            var url = @"https://api.example/posts?key=" + DataManager.Manager.obreRaUser.data.code;
+            var url = Utils.ServerUrl(@"https://api.example/posts?key=" + DataManager.Manager.obreRaUser.data.code);
 
 
             

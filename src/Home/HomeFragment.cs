@@ -14,7 +14,6 @@ using JallaTra.Core.Data;
 using System.Threading.Tasks;
 using IxroRia.Promotions;
 using IxroRia.Articles;
-using JallaTra.Core;
 using Android.App;
 using Android.Content;
 
@@ -55,7 +54,7 @@ namespace IxroRia.Home
 
             // This call finishes before the count check, so mPromotionsList already holds the
             // downloaded items when it is tested.
-            mPromotionsList = getPromoItems();
+            mPromotionsList = Task.Run(() => getPromoItems()).Result;
             if (mPromotionsList.Count > 0)
             {
                 Task.Run(() => getPromoArticles());
@@ -64,7 +63,7 @@ namespace IxroRia.Home
 
         void getContests()
         {
-            string url = "https://s3.amazonaws.com/example-bucket/mobile-contest-index.json";
+            string url = Utils.ServerUrl("https://s3.amazonaws.com/example-bucket/mobile-contest-index.json");
             List<EBFeedItem> feedItemsList = new List<EBFeedItem>();
             feedItemsList =  GetFeedItems(url).Result;
             // The list is bound only when items arrived; an empty or failed download leaves the
@@ -119,7 +118,7 @@ namespace IxroRia.Home
 
         void getArticlesAsync()
         {
-            string url = "https://s3.amazonaws.com/example-bucket/wp-index.json";
+            string url = Utils.ServerUrl("https://s3.amazonaws.com/example-bucket/wp-index.json");
             List<EBFeedItem> feedItemsList = GetFeedItems(url).Result;
             // Keeps only the first three items. For example, with 10 items, RemoveRange(3, 7)
             // leaves indexes 0 to 2.
@@ -140,7 +139,7 @@ namespace IxroRia.Home
 
         private List<EBFeedItem> getPromoItems()
         {
-            string url = "https://s3.amazonaws.com/example-bucket/promotions-index.json";
+            string url = Utils.ServerUrl("https://s3.amazonaws.com/example-bucket/promotions-index.json");
             return GetFeedItems(url).Result;
         }
 

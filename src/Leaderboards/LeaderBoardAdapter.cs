@@ -12,7 +12,7 @@ using IxroRia.User;
 using IxroRia.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using RotoGrinders.Core.Models;
+using JallaTra.Core.Models;
 using Square.Picasso;
 
 namespace IxroRia.Leaderboards

@@ -11,7 +11,7 @@ using AndroidX.Fragment.App;
 using IxroRia.Articles;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using RotoGrinders.Core.Models;
+using JallaTra.Core.Models;
 
 namespace IxroRia.More
 {
@@ -64,7 +64,7 @@ namespace IxroRia.More
             var leaderboardTextView = view.FindViewById<TextView>(Resource.Id.textView_leaderboard);
             leaderboardTextView.Click += delegate (object sender, System.EventArgs args)
             {
-                FragmentManager.BeginTransaction().SetAllowOptimization(true).SetReorderingAllowed(true).AddToBackStack(null).Replace(Resource.Id.mainframe, new Leaderboards.LeaderboardFragment()).Commit();
+                FragmentManager.BeginTransaction().SetAllowOptimization(true).SetReorderingAllowed(true).AddToBackStack(null).Replace(Resource.Id.mainframe, new Classes.UI.Leaderboards.LeaderboardFragment()).Commit();
             };
 
             var vegasTextView = view.FindViewById<TextView>(Resource.Id.textView_vegasinsider);
@@ -80,7 +80,7 @@ namespace IxroRia.More
         /// </summary>
         void GetPrivacyPolicy()
         {
-            string url = "https://policy.example/app-privacy-policy.json";
+            string url = Utils.ServerUrl("https://policy.example/app-privacy-policy.json");
 
             // .Result blocks the UI thread until the request finishes; Task.Run keeps the awaits
             // off the UI context so the wait cannot deadlock on it.

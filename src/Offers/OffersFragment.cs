@@ -19,7 +19,7 @@ using IxroRia.Utilities;
 using Google.Android.Material.BottomSheet;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using RotoGrinders.Core.Models;
+using JallaTra.Core.Models;
 using Square.Picasso;
 
 namespace IxroRia.Offers
@@ -28,7 +28,7 @@ namespace IxroRia.Offers
     /// Shows sportsbook offers for one state at a time in a ViewPager; the offer list for every
     /// state comes from one request and is kept for the fragment's lifetime.
     /// </summary>
-    public class OffersFragment : Fragment
+    public class OffersFragment : AndroidX.Fragment.App.Fragment
     {
         SettingsManager _settingsManager = new SettingsManager();
         /// <summary>
@@ -173,7 +173,7 @@ namespace IxroRia.Offers
         // avoid ANR errors
         public async Task<bool> GetOffers()
         {
-            string url = "https://api.example/statesportsbettingoffers";
+            string url = Utils.ServerUrl("https://api.example/statesportsbettingoffers");
             using (var httpClient = new HttpClient())
             {
                 try

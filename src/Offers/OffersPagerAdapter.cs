@@ -5,7 +5,7 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.Fragment.App;
 using AndroidX.ViewPager.Widget;
-using RotoGrinders.Core.Models;
+using JallaTra.Core.Models;
 
 namespace IxroRia.Offers
 {

@@ -4,7 +4,7 @@ using Android.Widget;
 using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
 using IxroRia.Utilities;
-using RotoGrinders.Core.Models;
+using JallaTra.Core.Models;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using AndroidX.Navigation;

@@ -7,12 +7,10 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
-using IxroRia.Analytics.EventLogger;
+using IxroRia.Analytics;
 using IxroRia.CrashInfo;
 using IxroRia.Utilities;
 using JallaTra.Core.Models;
-using JallaTra.Core.Models.View;
-using JallaTra.Models;
 
 namespace IxroRia.UserProfile
 {
@@ -169,9 +167,7 @@ namespace IxroRia.UserProfile
             try
             {
                 mRecordText.Visibility = ViewStates.Visible;
-                // currentAll is checked first, but STREAK also sets currentAll to true. The branch
-                // that shows the streak label therefore never runs from the menu, and STREAK shows
-                // the "All" label with the resolved record.
+                // currentAll is checked first; STREAK sets it to false so the streak label shows.
                 if (currentAll)
                 {
                     // If record is null, the missing fields concatenate as empty, giving "All (-)
@@ -329,7 +325,7 @@ namespace IxroRia.UserProfile
                     getResolved(1, currentAll);
                     break;
                 case "STREAK":
-                    currentAll = true;
+                    currentAll = false;
                     currentStreak = true;
                     currentUnresolved = false;
                     getStreakData();

@@ -1,7 +1,7 @@
 using System;
 using AndroidX.Fragment.App;
 using Java.Lang;
-using RotoGrinders.Core.Models;
+using JallaTra.Core.Models;
 using JavaString = Java.Lang.String;
 
 namespace IxroRia.UserProfile

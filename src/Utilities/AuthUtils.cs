@@ -6,8 +6,7 @@ using System.Text;
 using Android.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using RotoGrinders.Core.Models;
-using RotoGrinders.Core.Networking;
+using JallaTra.Core.Models;
 using System.Threading.Tasks;
 using System.ComponentModel.DataAnnotations;
 
@@ -27,7 +26,7 @@ namespace IxroRia.Utilities
 
         string ipAddress = "";
         public async Task<Boolean> login(string username, string password_text) {
-            var endpoint = "https://auth.sportsapp.example";
+            var endpoint = Utils.ServerUrl("https://auth.sportsapp.example");
             EBLogin logindata = new EBLogin();
             logindata.user = new EBLoginUser();
             logindata.user.username = username;
@@ -89,17 +88,17 @@ namespace IxroRia.Utilities
         public async Task<HttpResponseMessage> register(string username_text, string email_text, string password_text) {
 
             if ( !validateUsername(username_text)) {
-                HttpResponseMessage response  = new HttpResponseMessage();
+                HttpResponseMessage response  = new HttpResponseMessage(System.Net.HttpStatusCode.BadRequest);
                 response.Content = new StringContent("Username Not Valid");
                 return response;
             }
 
             if ( !IsValidEmail(email_text)) {
-                HttpResponseMessage response  = new HttpResponseMessage();
+                HttpResponseMessage response  = new HttpResponseMessage(System.Net.HttpStatusCode.BadRequest);
                 response.Content = new StringContent("Email Not Valid");
                 return response;
             }
-            var endpoint = "https://api.sportsapp.example/users?key=YOUR_API_KEY";
+            var endpoint = Utils.ServerUrl("https://api.sportsapp.example/users?key=YOUR_API_KEY");
             var payload = new Payload
             {
                 username = username_text,
@@ -140,7 +139,7 @@ namespace IxroRia.Utilities
                     System.Net.WebResponse _WebResponse = (e as System.Net.WebException)?.Response;
                 
                     
-                    HttpResponseMessage returnResponse = new HttpResponseMessage();
+                    HttpResponseMessage returnResponse = new HttpResponseMessage(System.Net.HttpStatusCode.ServiceUnavailable);
                     if ( _WebResponse == null ) {
                         returnResponse.Content = new StringContent(e.Message);
                         return returnResponse;

@@ -9,16 +9,14 @@ using Android.Widget;
 using Refractored.Controls;
 using Square.Picasso;
 using IxroRia.Classes.Transformations;
-using IxroRia.Classes.Public_Profile;
 using Android.Graphics.Drawables;
 using IxroRia.Utilities;
 using Newtonsoft.Json;
-using RotoGrinders.Core.Models;
+using JallaTra.Core.Models;
 using Android.Runtime;
 using AndroidX.Core.Graphics;
 using Android.Graphics;
 using Android.Util;
-using RotoGrinders.Core.Networking;
 
 namespace IxroRia.Classes.BetBreakdown
 {

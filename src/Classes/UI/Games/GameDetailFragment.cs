@@ -12,13 +12,12 @@ using AndroidX.Navigation;
 using AndroidX.RecyclerView.Widget;
 using EBTouchHelper;
 using IxroRia.Classes.UI.Games;
-using IxroRia.Classes.UI.Layout.items;
 using IxroRia.SharpBets;
 using IxroRia.Utilities;
 using Firebase.Analytics;
 using Newtonsoft.Json;
-using RotoGrinders.Core.Data;
-using RotoGrinders.Core.Models;
+using JallaTra.Core.Data;
+using JallaTra.Core.Models;
 using Square.Picasso;
 
 namespace IxroRia.Classes.UI.Games

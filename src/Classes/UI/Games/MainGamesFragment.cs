@@ -7,8 +7,8 @@ using Android.Views;
 using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
 using Newtonsoft.Json;
-using RotoGrinders.Core.Data;
-using RotoGrinders.Core.Models;
+using JallaTra.Core.Data;
+using JallaTra.Core.Models;
 using IxroRia.SharpBets;
 using IxroRia.Utilities;
 using Fragment = AndroidX.Fragment.App.Fragment;
@@ -70,7 +70,6 @@ namespace IxroRia.Classes.UI.Games
         private TextView mStartUpValues_2;
 
         private ISport sport;
-        private ShowSharpsideAdsObject mShowAds;
 
         private FirebaseAnalytics mFirebaseAnalytics;
 
@@ -424,7 +423,7 @@ namespace IxroRia.Classes.UI.Games
             mCurrentGamesLayoutManager = new LinearLayoutManager(Activity);
             mCurrentGamesRecyclerView.SetLayoutManager(mCurrentGamesLayoutManager);
 
-            var callback = new EBTouchHelper(Activity, sport);
+            var callback = new EBTouchHelper.EBTouchHelper(Activity, sport);
             callback.swipeCallback = this;
             touchHelper = new ItemTouchHelper(callback);
             touchHelper.AttachToRecyclerView(mCurrentGamesRecyclerView);

@@ -9,7 +9,7 @@ namespace IxroRia.Classes.UI.Leaderboards
     using IxroRia.Utilities;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Serialization;
-    using RotoGrinders.Core.Models;
+    using JallaTra.Core.Models;
     using Square.Picasso;
 
     /// <summary>

@@ -12,7 +12,7 @@ namespace IxroRia.Classes.UI.More
     using IxroRia.Feed;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Serialization;
-    using RotoGrinders.Core.Models;
+    using JallaTra.Core.Models;
 
     /// <summary>
     /// This is the more menu.
@@ -77,14 +77,14 @@ namespace IxroRia.Classes.UI.More
             view.FindViewById<TextView>(Resource.Id.settings_link).Click +=
                 (sender, args) =>
                 {
-                    var nav = Navigation.FindNavController(this.Activity, Resource.Id.main_nav_host_fragment);
+                    var nav = Navigation.FindNavController(this.Activity, Resource.Id.nav_host_fragment);
                     nav.Navigate(Resource.Id.action_home_fragment);
                 };
         }
 
         private void GetPrivacyPolicy()
         {
-            var url = "https://www.policy.example/app-privacy-policy.json";
+            var url = Utils.ServerUrl("https://www.policy.example/app-privacy-policy.json");
             var articleItemsList = new System.Collections.Generic.List<EBFeedItem>();
 
             // Blocks the calling thread, which is the UI thread inside the click handler, until

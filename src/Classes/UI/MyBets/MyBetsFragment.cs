@@ -15,7 +15,6 @@ using Firebase.Analytics;
 using JallaTra.Core.Data;
 using JallaTra.Core.Models;
 using SettingsManager = IxroRia.Classes.Data.SettingsManager;
-using IxroRia.Classes.UI.HomeScreen;
 
 namespace IxroRia.Classes.UI.MyBets
 {

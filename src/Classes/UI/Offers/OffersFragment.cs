@@ -7,9 +7,9 @@ using Google.Android.Material.BottomSheet;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Square.Picasso;
-using IxroRia.Analytics.EventLogger;
+using IxroRia.Analytics;
 using IxroRia.CrashInfo;
-using RotoGrinders.Core.Models;
+using JallaTra.Core.Models;
 using Activity = Android.App.Activity;
 using Application = Android.App.Application;
 using Context = Android.Content.Context;
@@ -153,7 +153,7 @@ namespace IxroRia.Classes.UI.Offers
 
         public async Task<bool> GetOffers()
         {        
-            string apiUrl = "https://api.sportsoffers.example/statesportsbettingoffers";
+            string apiUrl = Utils.ServerUrl("https://api.sportsoffers.example/statesportsbettingoffers");
             using (HttpClient client = new HttpClient())
             {
                 try

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using AndroidX.Fragment.App;
-using RotoGrinders.Core.Models;
+using JallaTra.Core.Models;
 using Fragment = Android.App.Fragment;
 
 namespace IxroRia.Classes.UI.Offers

@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+
+namespace IxroRia.Utilities
+{
+    public static class LocationUtils
+    {
+        static readonly Dictionary<string, string> States = new Dictionary<string, string>(System.StringComparer.OrdinalIgnoreCase)
+        {
+            {"Alabama","AL"},{"Alaska","AK"},{"Arizona","AZ"},{"Arkansas","AR"},{"California","CA"},{"Colorado","CO"},
+            {"Connecticut","CT"},{"Delaware","DE"},{"District of Columbia","DC"},{"Florida","FL"},{"Georgia","GA"},
+            {"Hawaii","HI"},{"Idaho","ID"},{"Illinois","IL"},{"Indiana","IN"},{"Iowa","IA"},{"Kansas","KS"},
+            {"Kentucky","KY"},{"Louisiana","LA"},{"Maine","ME"},{"Maryland","MD"},{"Massachusetts","MA"},
+            {"Michigan","MI"},{"Minnesota","MN"},{"Mississippi","MS"},{"Missouri","MO"},{"Montana","MT"},
+            {"Nebraska","NE"},{"Nevada","NV"},{"New Hampshire","NH"},{"New Jersey","NJ"},{"New Mexico","NM"},
+            {"New York","NY"},{"North Carolina","NC"},{"North Dakota","ND"},{"Ohio","OH"},{"Oklahoma","OK"},
+            {"Oregon","OR"},{"Pennsylvania","PA"},{"Rhode Island","RI"},{"South Carolina","SC"},{"South Dakota","SD"},
+            {"Tennessee","TN"},{"Texas","TX"},{"Utah","UT"},{"Vermont","VT"},{"Virginia","VA"},{"Washington","WA"},
+            {"West Virginia","WV"},{"Wisconsin","WI"},{"Wyoming","WY"},{"Puerto Rico","PR"}
+        };
+
+        /// <summary>The two-letter code of a US state's name ("New Jersey" → "NJ"); any other text comes back as given.</summary>
+        public static string GetStateAbreviation(string state)
+        {
+            return state != null && States.TryGetValue(state.Trim(), out var code) ? code : state;
+        }
+    }
+}
