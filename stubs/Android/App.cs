@@ -259,7 +259,6 @@ namespace Android.App
     {
         public bool MainLauncher { get; set; }
         public string Name { get; set; }
-        public string Label { get; set; }
         public string Theme { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
     }
@@ -551,7 +550,7 @@ namespace AndroidX.Core.App
             if (resume && activity == Host.Top && activity.mState == 3) activity.PerformResume();
         }
 
-        sealed class PermissionDialog : IOverlay
+        internal sealed class PermissionDialog : IOverlay
         {
             readonly Activity mActivity;
             readonly string[] mPermissions;

@@ -183,6 +183,7 @@ namespace AndroidX.Fragment.App
             f.MoveTo(kept ? Fragment.Created : Fragment.Initializing);
             mAdded.Remove(f);
             if (mPrimaryNav == f) mPrimaryNav = null;
+            if (!kept) f.mManager = null;
         }
 
         internal ViewGroup FindContainer(Fragment f)
@@ -199,7 +200,7 @@ namespace AndroidX.Fragment.App
             {
                 var f = c.NavGraph != 0 ? NavHostFragment.Create(c.NavGraph) : (Fragment)Activator.CreateInstance(Navigation.Navigation.FindType(c.Name));
                 f.mContainerId = c.Id;
-                if (f is NavHostFragment host) { mPrimaryNav = host; Navigation.Navigation.Register(c, host.NavController); }
+                if (f is NavHostFragment) mPrimaryNav = f;
                 f.mManager = this;
                 mAdded.Add(f);
                 f.MoveTo(Math.Max(mState, Fragment.ViewCreated));
@@ -405,7 +406,9 @@ namespace AndroidX.Navigation.Fragment
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)
         {
+            // The controller is found from the host's view and from the container it sits in.
             Navigation.Register(view, NavController);
+            Navigation.Register((View)view.Parent, NavController);
             if (ChildFragmentManager.mAdded.Count == 0 && ChildFragmentManager.mBackStack.Count == 0) NavController.ShowStart();
         }
     }

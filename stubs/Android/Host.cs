@@ -30,7 +30,8 @@ namespace Android.App
             public override SynchronizationContext CreateCopy() => this;
         }
 
-        const int SettleMs = 50, HorizonMs = 5000;
+        const int SettleMs = 50, LearnMs = 500, HorizonMs = 5000;
+        static int sForeign;
         static readonly object sLock = new object();
         static readonly Queue<Action> sQueue = new Queue<Action>();
         static readonly List<(long Due, Action Action)> sDelayed = new List<(long, Action)>();
@@ -57,6 +58,10 @@ namespace Android.App
             lock (sLock)
             {
                 if (sThread != null) return;
+                // The app blocks pool threads on network results: enough of them from the start, as a phone's runtime has.
+                ThreadPool.GetMinThreads(out int workers, out int io);
+                ThreadPool.SetMinThreads(Math.Max(workers, 64), io);
+                sForeign = Busy();
                 sThread = new Thread(Loop) { IsBackground = true, Name = "main" };
                 sThread.Start();
             }
@@ -75,16 +80,14 @@ namespace Android.App
             }
         }
 
-        // Runs the action on the UI thread and waits for it; its exception is rethrown here.
+        // Runs the action on the UI thread and waits for it (a minute at most); its exception is rethrown here.
         public static void Run(Action action)
         {
             if (IsUiThread) { action(); return; }
             Exception error = null;
-            using (var done = new ManualResetEventSlim())
-            {
-                Post(() => { try { action(); } catch (Exception e) { error = e; } finally { done.Set(); } });
-                done.Wait();
-            }
+            var done = new ManualResetEventSlim();
+            Post(() => { try { action(); } catch (Exception e) { error = e; } finally { done.Set(); } });
+            if (!done.Wait(60000)) throw new TimeoutException("the UI thread has been blocked for a minute");
             if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
         }
 
@@ -132,34 +135,45 @@ namespace Android.App
             Android.Util.Log.Error("AndroidRuntime", "FATAL EXCEPTION: main\n" + e);
         }
 
-        static bool Quiet()
+        static bool UiQuiet()
         {
             lock (sLock)
             {
                 if (sQueue.Count > 0 || sRunning || Volatile.Read(ref sOperations) > 0) return false;
                 int i = NextDelayed();
-                if (i >= 0 && sDelayed[i].Due <= Uptime) return false;
+                return i < 0 || sDelayed[i].Due > Uptime;
             }
-            ThreadPool.GetAvailableThreads(out int free, out _);
-            ThreadPool.GetMaxThreads(out int max, out _);
-            int busy = max - free - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
-            return busy <= 0 && ThreadPool.PendingWorkItemCount == 0;
         }
 
-        // Waits until the UI queue, the app's async work on the UI thread and the thread pool have been quiet
-        // for a moment; delayed posts due within a few seconds are then run at once (the device's clock jumps).
+        // Pool threads at work, this one left out.
+        static int Busy()
+        {
+            ThreadPool.GetAvailableThreads(out int free, out _);
+            ThreadPool.GetMaxThreads(out int max, out _);
+            return max - free - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
+        }
+
+        // Waits until the UI thread (queue, async work started there) and the thread pool (no queued or finished work items,
+        // no busy thread beyond those that are not the app's) have been quiet for a moment; delayed posts due within a few
+        // seconds are then run at once (the device's clock jumps). Pool threads that stay busy without any work item
+        // finishing for half a second are taken as not the app's (a test runner's), as are those busy when the host started.
         public static void WaitIdle(int timeoutMs = 15000)
         {
             if (IsUiThread) throw new InvalidOperationException("WaitIdle on the UI thread");
             Start();
             var clock = Stopwatch.StartNew();
-            long quietSince = -1;
+            long quietSince = -1, completed = -1;
             while (clock.ElapsedMilliseconds < timeoutMs)
             {
-                if (!Quiet()) quietSince = -1;
+                long done = ThreadPool.CompletedWorkItemCount;
+                int busy = Busy();
+                if (busy < sForeign) sForeign = busy;
+                long quiet = quietSince < 0 ? 0 : clock.ElapsedMilliseconds - quietSince;
+                if (!UiQuiet() || done != completed || ThreadPool.PendingWorkItemCount > 0) quietSince = -1;
                 else if (quietSince < 0) quietSince = clock.ElapsedMilliseconds;
-                else if (clock.ElapsedMilliseconds - quietSince >= SettleMs)
+                else if (busy <= sForeign ? quiet >= SettleMs : quiet >= LearnMs)
                 {
+                    sForeign = Math.Max(sForeign, busy);
                     lock (sLock)
                     {
                         int i = NextDelayed();
@@ -169,6 +183,7 @@ namespace Android.App
                     }
                     quietSince = -1;
                 }
+                completed = done;
                 Thread.Sleep(2);
             }
             Android.Util.Log.Warn("Host", "not idle after " + timeoutMs + " ms");
@@ -221,13 +236,14 @@ namespace Android.App
             Move(activity, 0);
         });
 
-        // The overlays on screen, bottom first: the system's, and those of the top activity (another activity's window hides its own).
+        // The overlays on screen, bottom first: the top activity's (another activity's window hides its own), then the system's
+        // permission dialog, an activity of its own above the app.
         public static List<IOverlay> Visible
         {
             get
             {
                 lock (Overlays)
-                    return Overlays.Where(o => Owner(o) == null || Owner(o) == Top).ToList();
+                    return Overlays.Where(o => Owner(o) == null || Owner(o) == Top).OrderBy(o => o is AndroidX.Core.App.ActivityCompat.PermissionDialog).ToList();
             }
         }
 
@@ -263,7 +279,6 @@ namespace Android.OS
 {
     public class Handler : Java.Lang.Object
     {
-        public bool Post(Action action) { Android.App.Host.Post(action); return true; }
         public bool PostDelayed(Action action, long delayMillis) { Android.App.Host.PostDelayed(action, delayMillis); return true; }
     }
 
@@ -272,7 +287,6 @@ namespace Android.OS
         readonly Dictionary<string, object> mMap = new Dictionary<string, object>();
         public Bundle() { }
         internal Bundle(Bundle other) { foreach (var p in other.mMap) mMap[p.Key] = p.Value; }
-        internal bool IsEmpty => mMap.Count == 0;
         internal void Put(string key, object value) => mMap[key] = value;
         internal T Get<T>(string key, T defaultValue) => mMap.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
         public bool ContainsKey(string key) => mMap.ContainsKey(key);

@@ -18,6 +18,7 @@ namespace Device
         static readonly Assembly sApp = typeof(IxroRia.TabActivity).Assembly;
         static readonly bool sUrlGiven = Environment.GetEnvironmentVariable("SERVER_URL") != null;
         int mToasts, mBrowser, mCrashes;
+        static View Content => Host.Top?.FindViewById(16908290);
 
         public Phone()
         {
@@ -64,8 +65,12 @@ namespace Device
         }
 
         // An exception the app lets through is a crash, as on a device: it is logged and shown, and the phone goes on.
+        // The screen shows the toasts, browser pages and crashes of the last action.
         void Do(Action action)
         {
+            lock (Host.Toasts) mToasts = Host.Toasts.Count;
+            lock (Host.Browser) mBrowser = Host.Browser.Count;
+            lock (Host.Crashes) mCrashes = Host.Crashes.Count;
             Host.Run(() => { try { action(); } catch (Exception e) { Host.Crash(e); } });
             Host.WaitIdle();
         }
@@ -76,7 +81,7 @@ namespace Device
             var overlay = Host.Visible.LastOrDefault();
             if (overlay != null)
                 return overlay.ContentView ?? throw new InvalidOperationException("a dialog is open: answer it with `button TEXT` or `back`");
-            return Host.Top?.FindViewById(16908290) ?? throw new InvalidOperationException("no activity on screen");
+            return Content ?? throw new InvalidOperationException("no activity on screen");
         }
 
         public View FindView(string id, int row = -1) => Host.Run(() => ViewDump.Find(Root(), id, row))
@@ -118,7 +123,7 @@ namespace Device
         public void Nav(string id)
         {
             var item = ResourceTable.Id("id", id);
-            var nav = Host.Run(() => All(Host.Top?.FindViewById(16908290)).OfType<BottomNavigationView>().FirstOrDefault()) ?? throw new InvalidOperationException("no bottom navigation");
+            var nav = Host.Run(() => All(Content).OfType<BottomNavigationView>().FirstOrDefault()) ?? throw new InvalidOperationException("no bottom navigation");
             if (Host.Run(() => nav.Menu.FindItem(item)) == null) throw new InvalidOperationException("no navigation item " + id);
             Do(() => nav.SelectedItemId = item);
         }
@@ -151,15 +156,15 @@ namespace Device
             var sb = new StringBuilder();
             var top = Host.Top;
             sb.AppendLine("== " + (top == null ? "home screen" : top.GetType().Name) + " ==");
-            if (top?.FindViewById(16908290) is View content) sb.Append(ViewDump.Dump(content));
+            if (Content != null) sb.Append(ViewDump.Dump(Content));
             foreach (var o in Host.Visible)
             {
                 sb.AppendLine(o.Describe());
                 if (o.ContentView != null) sb.Append(string.Concat(ViewDump.Dump(o.ContentView).Split('\n').Where(l => l != "").Select(l => "  " + l + "\n")));
             }
-            lock (Host.Toasts) foreach (var t in Host.Toasts.Skip(mToasts)) { sb.AppendLine("toast: " + t); mToasts++; }
-            lock (Host.Browser) foreach (var u in Host.Browser.Skip(mBrowser)) { sb.AppendLine("browser: " + u); mBrowser++; }
-            lock (Host.Crashes) foreach (var e in Host.Crashes.Skip(mCrashes)) { sb.AppendLine("crash: " + e.GetType().Name + ": " + e.Message); mCrashes++; }
+            lock (Host.Toasts) foreach (var t in Host.Toasts.Skip(mToasts)) sb.AppendLine("toast: " + t);
+            lock (Host.Browser) foreach (var u in Host.Browser.Skip(mBrowser)) sb.AppendLine("browser: " + u);
+            lock (Host.Crashes) foreach (var e in Host.Crashes.Skip(mCrashes)) sb.AppendLine("crash: " + e.GetType().Name + ": " + e.Message);
             return sb.ToString();
         });
 

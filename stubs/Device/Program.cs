@@ -15,7 +15,6 @@ for (string line; (line = Console.ReadLine()?.Trim()) != null;)
     if (line == "") continue;
     var w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
     string Rest(int from) => string.Join(" ", w.Skip(from));
-    int Row(int i) => w.Length > i ? int.Parse(w[i]) : -1;
     double Num(int i) => double.Parse(w[i], CultureInfo.InvariantCulture);
     try
     {
@@ -23,14 +22,17 @@ for (string line; (line = Console.ReadLine()?.Trim()) != null;)
         {
             case "quit": StubServer.ServerApp.Stop(); return;
             case "screen": break;
-            case "tap": if (!phone.Tap(w[1], Row(2))) screen.WriteLine("(nothing happened)"); break;
+            case "tap":
+                bool hasRow = w.Length > 2 && int.TryParse(w[^1], out _);
+                if (!phone.Tap(hasRow ? string.Join(" ", w[1..^1]) : Rest(1), hasRow ? int.Parse(w[^1]) : -1)) screen.WriteLine("(nothing happened)");
+                break;
             case "type": phone.Type(w[1], Rest(2)); break;
             case "swipe": if (!phone.Swipe(w[1], int.Parse(w[2]), w[3])) screen.WriteLine("(the row did not move)"); break;
             case "menu": phone.Menu(Rest(1)); break;
             case "button": phone.Button(Rest(1)); break;
             case "nav": phone.Nav(w[1]); break;
             case "back": phone.Back(); break;
-            case "permission": phone.Permission(w[1] == "allow"); break;
+            case "permission": phone.Permission(w[1] == "allow" ? true : w[1] == "deny" ? false : throw new ArgumentException("permission allow|deny")); break;
             case "location": phone.Location(Num(1), Num(2)); break;
             case "notify": phone.Notify(w[1]); break;
             case "log":
