@@ -233,7 +233,7 @@ namespace IxroRia
                     {
                         // Team markets arrive in any order, so a first market that belongs to the
                         // home team is swapped into the second (home) slot.
-                        if (firstBet.team.hashtag.Equals(game.home.hashtag))
+                        if (firstBet.team.hashtag.Equals(game.home?.hashtag))
                         {
                             firstBet = myCard.markets[1];
                             secondBet = myCard.markets[0];

@@ -43,6 +43,9 @@ namespace StubServer
             sApp = null;
         }
 
+        // For tests: serves body at a file's name (a feed, the offers document) from now on.
+        public static void SetFile(string name, string body) { lock (S.Lock) S.Files[name] = body; }
+
         static async Task Handle(HttpContext c)
         {
             JsonObject body = null;
@@ -88,9 +91,7 @@ namespace StubServer
                 case ("GET", 3, "games"):
                     var g = s.Games.FirstOrDefault(x => "ev" + x.Id == p[2] || x.Id.ToString() == p[2]);
                     if (g == null) return Status(404, "No such game");
-                    var one = new JsonObject { ["status"] = 200, ["data"] = s.BetData(new[] { g }, s.Picks.Where(x => x.User == me)) };
-                    s.ApplyMoves(new[] { g });
-                    return one;
+                    return new JsonObject { ["status"] = 200, ["data"] = s.BetData(new[] { g }, s.Picks.Where(x => x.User == me)) };
                 case ("GET", 3, "cards") when p[2] == "posts": return Posts(s, s.Advice.Where(a => a.Card.Id == Id(1)));
                 case ("GET", 1, "leaderboard"): return Leaderboard(s, q["type"], q["streak"] == "true");
                 case ("GET", 3, "projections"): return Projections(s, p[1], p[2]);
@@ -164,7 +165,6 @@ namespace StubServer
             var list = games.OrderBy(g => g.Date).ToList();
             var data = s.BetData(list, s.Picks.Where(x => x.User == me));
             if (list.Count == 0) data["games"] = null;
-            s.ApplyMoves(list);
             return new JsonObject { ["status"] = 200, ["data"] = data };
         }
 
@@ -186,6 +186,7 @@ namespace StubServer
             if (m.Card.Game.Started) return Status(400, "This game has already started");
             var old = s.Picks.FirstOrDefault(x => x.User == me && x.Market.Card == m.Card);
             if (old?.Weight == 2) return Status(400, "Sharp Bets cannot be updated");
+            s.ApplyMoves(m.Card.Game);
             if ((double?)b["value"] != m.Value || (string)b["payout"] != m.Payout)
             {
                 var moved = Status(409, "Market has moved");

@@ -120,10 +120,10 @@ namespace StubServer
             Markets[m.Id] = m;
         }
 
-        // A seeded line move ("mv") takes effect once the game has been shown: the next pick on the old line is answered with the new market.
-        public void ApplyMoves(IEnumerable<Game> shown)
+        // A seeded line move ("mv") takes effect as the first pick on its game comes in, so that pick, made on the line the user saw, is answered with the new market.
+        public void ApplyMoves(Game g)
         {
-            foreach (var g in shown.Where(x => x.Move != null).ToList())
+            if (g.Move != null)
             {
                 foreach (var kv in g.Move)
                 {

@@ -27,5 +27,13 @@ namespace IxroRia.Tests
             Phone.Tap("show_login_button");
             Assert.Equal("sharpshooter", Text("username_et"));
         }
+
+        [Fact]
+        public void NoServerReachableShowsLoginFailed()
+        {
+            StubServer.ServerApp.Stop();
+            SignIn("sharpshooter", "lockitin1");
+            Assert.Contains("[dialog] Login Failed", Phone.Screen());
+        }
     }
 }
