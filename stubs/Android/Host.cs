@@ -62,6 +62,7 @@ namespace Android.App
                 ThreadPool.GetMinThreads(out int workers, out int io);
                 ThreadPool.SetMinThreads(Math.Max(workers, 64), io);
                 sForeign = Busy();
+                DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
                 sThread = new Thread(Loop) { IsBackground = true, Name = "main" };
                 sThread.Start();
             }
@@ -135,8 +136,26 @@ namespace Android.App
             Android.Util.Log.Error("AndroidRuntime", "FATAL EXCEPTION: main\n" + e);
         }
 
+        // Counts the HTTP requests in flight: a thread blocked on one is the app's, however long it waits.
+        static int sHttp;
+        sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            public void OnNext(DiagnosticListener listener)
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener") listener.Subscribe(this, (name, a, b) => true);
+            }
+            public void OnNext(KeyValuePair<string, object> e)
+            {
+                if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref sHttp);
+                else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref sHttp);
+            }
+            public void OnCompleted() { }
+            public void OnError(Exception error) { }
+        }
+
         static bool UiQuiet()
         {
+            if (Volatile.Read(ref sHttp) > 0) return false;
             lock (sLock)
             {
                 if (sQueue.Count > 0 || sRunning || Volatile.Read(ref sOperations) > 0) return false;

@@ -24,8 +24,8 @@ namespace IxroRia.Tests
             Assert.Equal("CHI defense is healthy again; I like the points.", Text("advice", 0));
             Assert.Equal("parlayqueen", Text("username", 1));
             Phone.Tap("advice", 0);
-            Assert.NotNull(Phone.FindView("advice_recycler_view"));
             Assert.Equal("CHI @ NYK", Text("team_name"));
+            Assert.Contains("advice_recycler_view RecyclerView (1 rows)", Phone.Screen());
         }
 
         [Fact]

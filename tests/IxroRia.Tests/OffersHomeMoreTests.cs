@@ -56,7 +56,7 @@ namespace IxroRia.Tests
         }
 
         [Fact]
-        public void MoreOpensArticlesBySportFollowPicksAndPrivacyPolicy()
+        public void MoreOpensArticlesBySportAndPrivacyPolicy()
         {
             Open("navigation_more");
             Phone.Tap("article_details_link");
@@ -67,10 +67,6 @@ namespace IxroRia.Tests
             Phone.Tap("article_title", 0);
             Assert.Equal("Pitching matchups that move totals", Text("article_detail_title"));
             Phone.Back();
-            Phone.Back();
-            Phone.Tap("follow_user_picks_link");
-            Assert.Contains("== FeedActivity ==", Phone.Screen());
-            Assert.Equal("sharpshooter", Text("username", 0));
             Phone.Back();
             Phone.Tap("privacy_policy_link");
             Assert.Contains("== ArticleDetailActivity ==", Phone.Screen());

@@ -70,6 +70,7 @@ namespace IxroRia.Classes.BetBreakdown {
             mAdviceRecyclerView = view.FindViewById<RecyclerView>(Resource.Id.advice_recycler_view);
             mAdviceLayoutManager = new LinearLayoutManager(this.Activity);
             mAdviceRecyclerView.SetLayoutManager(mAdviceLayoutManager);
+            mAdviceRecyclerView.SetAdapter(new AdviceAdapter(mAdviceList, false, this.Activity));
             progressBar = view.FindViewById<ProgressBar>(Resource.Id.progressBar1);
             mHomeLogo = view.FindViewById<ImageView>(Resource.Id.home_logo);
             mAwayLogo = view.FindViewById<ImageView>(Resource.Id.away_logo);
