@@ -54,7 +54,7 @@ namespace IxroRia.Tests
             SignIn("sharpshooter", "lockitin1");
             Phone.Permission(false);
             Assert.Contains("would you mind taking 30 seconds to rate it?", Phone.Screen());
-            Phone.Button("Rate SharpSide");
+            Phone.Button(((AuditApp.Common.PlaystoreAuditBase)AuditApp.Android.AndroidPlaystoreAudit.Instance).ReviewAppStoreButtonText);
             Assert.Contains("toast: Cannot find appstore", Phone.Screen());
         }
 
