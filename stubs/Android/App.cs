@@ -112,16 +112,9 @@ namespace Android.Content
         public string GetStringExtra(string name) => mExtras?.GetString(name);
     }
 
-    public interface IDialogInterface
-    {
-        void Cancel();
-        void Dismiss();
-    }
-
     public class DialogClickEventArgs : EventArgs
     {
-        public DialogClickEventArgs(int which) { Which = which; }
-        public int Which { get; }
+        public DialogClickEventArgs(int which) { }
     }
 
     public interface ISharedPreferencesEditor
@@ -335,7 +328,7 @@ namespace Android.App
             Android.Util.Log.Info("NotificationManager", "channel " + channel.Id + " (" + channel.Name + ", " + channel.Importance + ")");
     }
 
-    public class Dialog : Java.Lang.Object, IDialogInterface, IOverlay
+    public class Dialog : Java.Lang.Object, IOverlay
     {
         View mContentView;
         bool mCancelable = true;
@@ -391,7 +384,6 @@ namespace Android.App
             public Builder(Context context) { mContext = context; }
             public Builder SetTitle(string title) { mParams.Title = title; return this; }
             public Builder SetMessage(string message) { mParams.Message = message; return this; }
-            public Builder SetCancelable(bool cancelable) { mParams.Cancelable = cancelable; return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { mParams.Buttons[0] = (text, handler); return this; }
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { mParams.Buttons[1] = (text, handler); return this; }
             public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { mParams.Buttons[2] = (text, handler); return this; }

@@ -44,7 +44,6 @@ namespace AndroidX.Fragment.App
         FragmentManager mChild;
 
         public FragmentActivity Activity => mManager?.Activity;
-        public Context Context => Activity;
         public View View { get; private set; }
         public Bundle Arguments { get; set; }
         public FragmentManager FragmentManager => mManager;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
 using Android.Views;
-using AndroidX.ViewPager.Widget;
 using Google.Android.Material.Tabs;
 
 namespace AndroidX.ViewPager.Widget

@@ -128,7 +128,6 @@ namespace Android.Content.Res
 
     public class Resources : Java.Lang.Object
     {
-        internal static readonly Resources Instance = new Resources();
         public string GetString(int id) => ResourceTable.GetString(id);
         public Drawable GetDrawable(int id) => ForId(id);
         internal static Drawable ForId(int id) => ResourceTable.Xml(id)?.Root.Name.LocalName == "animation-list" ? new AnimationDrawable { ResId = id } : new ResourceDrawable { ResId = id };

@@ -7,7 +7,6 @@ using System.Xml.Linq;
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics.Drawables;
-using Android.Views.Animations;
 using Android.Widget;
 using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;

@@ -98,8 +98,7 @@ namespace Android.Widget
     {
         public class MenuItemClickEventArgs : EventArgs
         {
-            public MenuItemClickEventArgs(bool handled, IMenuItem item) { Handled = handled; Item = item; }
-            public bool Handled { get; set; }
+            public MenuItemClickEventArgs(bool handled, IMenuItem item) { Item = item; }
             public IMenuItem Item { get; }
         }
 
@@ -139,8 +138,7 @@ namespace Android.Text
 
     public class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(IEnumerable<char> text, int start, int before, int after) { Text = text; }
-        public IEnumerable<char> Text { get; }
+        public TextChangedEventArgs(IEnumerable<char> text, int start, int before, int after) { }
     }
 }
 
