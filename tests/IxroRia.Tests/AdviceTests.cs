@@ -7,9 +7,7 @@ namespace IxroRia.Tests
         // sharpshooter's open NFL spread pick (card 10501) opened from My Bets.
         void OpenBreakdown()
         {
-            SignIn("sharpshooter", "lockitin1");
-            Phone.Permission(false);
-            Phone.Tap("popup_ok");
+            OpenTabScreen("sharpshooter", "lockitin1");
             Phone.Nav("navigation_my_bets");
             Phone.Tap("bet_description", 1);
         }
@@ -58,8 +56,7 @@ namespace IxroRia.Tests
         [Fact]
         public void AddAdviceAsksUserWithNoGroupsToSignIn()
         {
-            SignIn("rookie_ray", "rookie123");
-            Phone.Permission(false);
+            OpenTabScreen("rookie_ray", "rookie123", popup: false);
             Phone.Tap("Miami Tides"); // today's NFL game on the games list
             Phone.Tap("bet_description", 0);
             Phone.Tap("fab_add_advice");

@@ -34,5 +34,13 @@ namespace IxroRia.Tests
             Phone.Type("password_et", password);
             Phone.Tap("loginBtn");
         }
+
+        // Signs in, denies the location permission and closes the record-since-last-login popup.
+        protected void OpenTabScreen(string user, string password, bool popup = true)
+        {
+            SignIn(user, password);
+            Phone.Permission(false);
+            if (popup) Phone.Tap("popup_ok");
+        }
     }
 }

@@ -11,13 +11,6 @@ namespace IxroRia.Tests
     {
         const string List = "main_screen_recyclerview_games";
 
-        void Games(string user, string password, bool popup = true)
-        {
-            SignIn(user, password);
-            Phone.Permission(false);
-            if (popup) Phone.Tap("popup_ok");
-        }
-
         // Tomorrow's NFL game 105 (CHI @ NYK): in this week's list, or next week's when today ends a week.
         int Row105()
         {
@@ -36,7 +29,7 @@ namespace IxroRia.Tests
         [Fact]
         public void GamesShowDaysWithPitchersWeeksAndNoGames()
         {
-            Games("sharpshooter", "lockitin1");
+            OpenTabScreen("sharpshooter", "lockitin1");
             Phone.Tap("MLB");
             Assert.Equal(DateTime.Now.ToString("ddd MMM dd"), Text("date"));
             Assert.Equal(new[] { "Atlanta Peaches", "Ken Slider", "+105", "Brooklyn Bridges", "Tom Ace", "-125", "o8 (-110)", "BKN -125" },
@@ -57,7 +50,7 @@ namespace IxroRia.Tests
         [Fact]
         public void SwipePicksASideOnRowDetailBreakdownAndAdvice()
         {
-            Games("sharpshooter", "lockitin1");
+            OpenTabScreen("sharpshooter", "lockitin1");
             Phone.Tap("MLB");
             Phone.Swipe(List, 0, "right");
             Assert.Equal("ATL +105", Text("bet_taken", 0));
@@ -79,7 +72,7 @@ namespace IxroRia.Tests
         [Fact]
         public void GameDetailShowsHeaderAndTabsAndRefusesChangingTheLockBet()
         {
-            Games("parlayqueen", "queen2024");
+            OpenTabScreen("parlayqueen", "queen2024");
             Assert.DoesNotContain("make_premium", Phone.Screen());
             Phone.Tap("home_team", Row105());
             Assert.Equal("CHI @ NYK", Text("gameFragmentTeamInfo"));
@@ -98,7 +91,7 @@ namespace IxroRia.Tests
         [Fact]
         public void MakePremiumOpensTheBetSlipOfThePick()
         {
-            Games("sharpshooter", "lockitin1");
+            OpenTabScreen("sharpshooter", "lockitin1");
             Phone.Tap("MLB");
             Phone.Tap("make_premium", 0);
             Assert.Equal(new[] { "ATL @ BKN Moneyline", "BKN -125", "-125" }, new[] { "bet_slip_description", "bet_slip_line", "bet_slip_payout" }.Select(id => Text(id)));
@@ -107,7 +100,7 @@ namespace IxroRia.Tests
         [Fact]
         public void MovedLineOffersTheNewMarketAndMakeBetTakesIt()
         {
-            Games("sharpshooter", "lockitin1");
+            OpenTabScreen("sharpshooter", "lockitin1");
             int row = Row105();
             Assert.Equal("+2.5 (-110)", Text("awaySpread", row));
             Phone.Swipe(List, row, "right");
@@ -120,7 +113,7 @@ namespace IxroRia.Tests
         [Fact]
         public void RefusedPickShowsTheServersMessage()
         {
-            Games("sharpshooter", "lockitin1");
+            OpenTabScreen("sharpshooter", "lockitin1");
             Phone.Tap("MLB");
             Phone.Tap("main_screen_txt_vew_left");
             Phone.Swipe(List, 0, "right");
@@ -131,7 +124,7 @@ namespace IxroRia.Tests
         [Fact]
         public void UserWithNoGroupsIsAskedToSignIn()
         {
-            Games("rookie_ray", "rookie123", popup: false);
+            OpenTabScreen("rookie_ray", "rookie123", popup: false);
             Phone.Swipe(List, 0, "right");
             Assert.Contains("You must be logged in to make picks.", Dialog());
             Phone.Button("Login");

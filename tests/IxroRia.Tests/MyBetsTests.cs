@@ -6,11 +6,9 @@ namespace IxroRia.Tests
 {
     public class MyBetsTests : DeviceTest
     {
-        void OpenMyBets(string user, string password)
+        void OpenMyBets(string user, string password, bool popup = true)
         {
-            SignIn(user, password);
-            Phone.Permission(false);
-            if (Phone.Screen().Contains("popup_ok")) Phone.Tap("popup_ok");
+            OpenTabScreen(user, password, popup);
             Phone.Nav("navigation_my_bets");
         }
 
@@ -104,7 +102,7 @@ namespace IxroRia.Tests
         [Fact]
         public void UserWithNoGroupsGetsSignInPrompt()
         {
-            OpenMyBets("rookie_ray", "rookie123");
+            OpenMyBets("rookie_ray", "rookie123", popup: false);
             Assert.Contains("[dialog] You must be logged in to see my bets page", Phone.Screen());
             Phone.Button("Login");
             Assert.Contains("== MainActivity ==", Phone.Screen());

@@ -76,9 +76,7 @@ namespace IxroRia.Tests
         [Fact]
         public void ScreensAndEventsReachAnalytics()
         {
-            SignIn("sharpshooter", "lockitin1");
-            Phone.Permission(false);
-            Phone.Tap("popup_ok");
+            OpenTabScreen("sharpshooter", "lockitin1");
             Phone.Tap("home_team", 0);
             Phone.Back();
             Phone.Nav("navigation_my_bets");
@@ -111,9 +109,7 @@ namespace IxroRia.Tests
         [Fact]
         public void FailedOffersFetchHidesProgressBarAndLogsTheEvent()
         {
-            SignIn("sharpshooter", "lockitin1");
-            Phone.Permission(false);
-            Phone.Tap("popup_ok");
+            OpenTabScreen("sharpshooter", "lockitin1");
             ServerApp.Stop();
             Phone.Nav("navigation_offers");
             Assert.DoesNotContain("progress_bar", Phone.Screen());

@@ -11,9 +11,7 @@ namespace IxroRia.Tests
         // sharpshooter on the leaderboard tab (the tab screen's popups answered).
         void OpenLeaderboard()
         {
-            SignIn("sharpshooter", "lockitin1");
-            Phone.Permission(false);
-            Phone.Tap("popup_ok");
+            OpenTabScreen("sharpshooter", "lockitin1");
             Phone.Nav("navigation_leaderboard");
         }
 

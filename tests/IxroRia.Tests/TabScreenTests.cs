@@ -61,9 +61,7 @@ namespace IxroRia.Tests
         [Fact]
         public void StaleTokenIsRenewedAndTheGamesLoad()
         {
-            SignIn("sharpshooter", "lockitin1");
-            Phone.Permission(false);
-            Phone.Tap("popup_ok");
+            OpenTabScreen("sharpshooter", "lockitin1");
             var stale = DataManager.Manager.obreRaUser.data.code;
             Device.Phone.StartServer();
             Phone.Tap("main_screen_txt_view_right");
