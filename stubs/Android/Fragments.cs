@@ -272,14 +272,10 @@ namespace AndroidX.Fragment.App
         public override bool IsViewFromObject(View view, Java.Lang.Object @object) => ((Fragment)@object).View == view;
     }
 
-    public abstract class FragmentStatePagerAdapter : AndroidX.ViewPager.Widget.PagerAdapter
+    // Here pages are kept and removed the same way as FragmentPagerAdapter's (no saved page state).
+    public abstract class FragmentStatePagerAdapter : FragmentPagerAdapter
     {
-        readonly FragmentManager mFragmentManager;
-        protected FragmentStatePagerAdapter(FragmentManager fm) { mFragmentManager = fm; }
-        public abstract Fragment GetItem(int position);
-        public override Java.Lang.Object InstantiateItem(ViewGroup container, int position) => mFragmentManager.AddPage(container, position, () => GetItem(position));
-        public override void DestroyItem(ViewGroup container, int position, Java.Lang.Object @object) => mFragmentManager.Remove((Fragment)@object, false);
-        public override bool IsViewFromObject(View view, Java.Lang.Object @object) => ((Fragment)@object).View == view;
+        protected FragmentStatePagerAdapter(FragmentManager fm) : base(fm) { }
     }
 }
 
