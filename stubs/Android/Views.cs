@@ -372,7 +372,8 @@ namespace Android.Views
             return all.FirstOrDefault(v => id != 0 && v.Id == id) ?? all.FirstOrDefault(v => v is TextView t && t.Text == idOrText);
         }
 
-        static IEnumerable<View> All(View v)
+        // The visible views of a tree, root first.
+        public static IEnumerable<View> All(View v)
         {
             if (v == null || v.Visibility != ViewStates.Visible) yield break;
             yield return v;

@@ -123,7 +123,7 @@ namespace Device
         public void Nav(string id)
         {
             var item = ResourceTable.Id("id", id);
-            var nav = Host.Run(() => All(Content).OfType<BottomNavigationView>().FirstOrDefault()) ?? throw new InvalidOperationException("no bottom navigation");
+            var nav = Host.Run(() => ViewDump.All(Content).OfType<BottomNavigationView>().FirstOrDefault()) ?? throw new InvalidOperationException("no bottom navigation");
             if (Host.Run(() => nav.Menu.FindItem(item)) == null) throw new InvalidOperationException("no navigation item " + id);
             Do(() => nav.SelectedItemId = item);
         }
@@ -167,14 +167,5 @@ namespace Device
             lock (Host.Crashes) foreach (var e in Host.Crashes.Skip(mCrashes)) sb.AppendLine("crash: " + e.GetType().Name + ": " + e.Message);
             return sb.ToString();
         });
-
-        static System.Collections.Generic.IEnumerable<View> All(View v)
-        {
-            if (v == null) yield break;
-            yield return v;
-            if (v is ViewGroup g)
-                for (int i = 0; i < g.ChildCount; i++)
-                    foreach (var c in All(g.GetChildAt(i))) yield return c;
-        }
     }
 }
