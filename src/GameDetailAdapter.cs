@@ -638,7 +638,7 @@ namespace IxroRia
                                     if (myCard.stat.Equals("spread"))
                                     {
                                         if (firstMarket.user_picks[0].movement.value > 0)
-                                            mybets = firstMarket.user_picks[0].movement.value + " (" + firstMarket.user_picks[0].movement.payout + ")";
+                                            mybets = "+" + firstMarket.user_picks[0].movement.value + " (" + firstMarket.user_picks[0].movement.payout + ")";
                                         else if (Math.Abs(firstMarket.user_picks[0].movement.value) < double.Epsilon)
                                             mybets = "PK (" + firstMarket.user_picks[0].movement.payout + ")";
                                         else

@@ -8,12 +8,16 @@ using AndroidX.AppCompat.App;
 namespace IxroRia
 {
     /// <summary>
-    /// The launcher: sign in or sign up. Each form goes on the back stack, so its back button returns
-    /// here. The terms buttons, which NewUserFragment wires up, show only with the sign-up form.
+    /// The launcher: sign in or sign up. The sign-in form goes on the back stack, so its back button
+    /// returns here. Each sign-up form opens in a MainActivity of its own (FORM_KEY), with terms buttons
+    /// that only that form wires up; its back button returns here.
     /// </summary>
     [Activity(MainLauncher = true, ScreenOrientation = ScreenOrientation.Portrait, Theme = "@style/Theme.AppCompat.Light.NoActionBar")]
     public class MainActivity : AppCompatActivity
     {
+        public const string FORM_KEY = "FORM";
+        private const string NEW_USER_FORM = "new_user";
+
         private View mSignInButtons;
         private View mTermsButtons;
 
@@ -24,8 +28,14 @@ namespace IxroRia
             mSignInButtons = FindViewById(Resource.Id.sign_in_buttons);
             mTermsButtons = FindViewById(Resource.Id.terms_buttons);
             FindViewById(Resource.Id.show_login_button).Click += (c, e) => Show(new LoginFragment());
-            FindViewById(Resource.Id.show_new_user_button).Click += (c, e) => Show(new NewUserFragment());
+            FindViewById(Resource.Id.show_new_user_button).Click += (c, e) => StartActivity(new Android.Content.Intent(this, typeof(MainActivity)).PutExtra(FORM_KEY, NEW_USER_FORM));
             SupportFragmentManager.BackStackChanged += OnBackStackChanged;
+            if (Intent?.GetStringExtra(FORM_KEY) == NEW_USER_FORM)
+            {
+                SupportFragmentManager.BeginTransaction().Replace(Resource.Id.sign_in_container, new NewUserFragment()).Commit();
+                mSignInButtons.Visibility = ViewStates.Gone;
+                mTermsButtons.Visibility = ViewStates.Visible;
+            }
         }
 
         private void Show(AndroidX.Fragment.App.Fragment fragment)
@@ -37,7 +47,6 @@ namespace IxroRia
         {
             var shown = SupportFragmentManager.FindFragmentById(Resource.Id.sign_in_container);
             mSignInButtons.Visibility = shown == null ? ViewStates.Visible : ViewStates.Gone;
-            mTermsButtons.Visibility = shown is NewUserFragment ? ViewStates.Visible : ViewStates.Gone;
         }
     }
 }

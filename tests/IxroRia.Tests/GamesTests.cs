@@ -11,11 +11,12 @@ namespace IxroRia.Tests
     {
         const string List = "main_screen_recyclerview_games";
 
-        // Tomorrow's NFL game 105 (CHI @ NYK): in this week's list, or next week's when today ends a week.
-        int Row105()
+        // A coming NFL game's row by its home team, such as tomorrow's game 105 (CHI @ NYK): in this
+        // week's list, or next week's when the week ends before the game.
+        int Row(string home)
         {
-            if (!Phone.Screen().Contains("New York Knights")) Phone.Tap("main_screen_txt_view_right");
-            for (int i = 0; ; i++) if (Text("home_team", i) == "New York Knights") return i;
+            if (!Phone.Screen().Contains(home)) Phone.Tap("main_screen_txt_view_right");
+            for (int i = 0; ; i++) if (Text("home_team", i) == home) return i;
         }
 
         string InList(string list, string id)
@@ -74,14 +75,17 @@ namespace IxroRia.Tests
         {
             OpenTabScreen("parlayqueen", "queen2024");
             Assert.DoesNotContain("make_premium", Phone.Screen());
-            Phone.Tap("home_team", Row105());
+            Phone.Tap("home_team", Row("New York Knights"));
             Assert.Equal("CHI @ NYK", Text("gameFragmentTeamInfo"));
             Assert.Equal(new[] { "CHI @ NYK Moneyline", "CHI @ NYK Spread", "CHI @ NYK Total" }, Enumerable.Range(0, 3).Select(i => Text("bet_description", i)));
+            Assert.Equal(new[] { "CHI", "NYK" }, new[] { Text("away_team", 2), Text("home_team", 2) });
             foreach (var (tab, card) in new[] { ("GamePropsBtn", "First team to score"), ("TeamPropsBtn", "NYK team total points"), ("PlayerPropsBtn", "M. Hill receiving yards") })
             {
                 Phone.Tap(tab);
                 Assert.Equal(card, Text("bet_description", 0));
             }
+            Phone.Tap("TeamPropsBtn");
+            Assert.Equal("NYK", Text("away_team", 0));
             Phone.Tap("GameLinesBtn");
             Phone.Swipe("linesRv", 0, "left");
             Assert.Contains("Error", Dialog());
@@ -101,13 +105,16 @@ namespace IxroRia.Tests
         public void MovedLineOffersTheNewMarketAndMakeBetTakesIt()
         {
             OpenTabScreen("sharpshooter", "lockitin1");
-            int row = Row105();
+            int row = Row("New York Knights");
             Assert.Equal("+2.5 (-110)", Text("awaySpread", row));
             Phone.Swipe(List, row, "right");
             Assert.Contains("Market Changed", Dialog());
             Assert.Contains("take +3.5 (-110)?", Dialog());
             Phone.Button("Make Bet");
             Assert.Equal("CHI +3.5 (-110)", Text("bet_taken", row));
+            Phone.Swipe(List, Row("Seattle Pines"), "left");
+            Phone.Nav("navigation_my_bets");
+            Assert.Equal("SEA +1.5 (-110)", Text("bet_taken", 2));
         }
 
         [Fact]

@@ -38,6 +38,7 @@ namespace IxroRia.Tests
             Assert.Equal("All Sports (10-1) +7.59", Text("user_record"));
             Assert.Equal(12, Rows);
             Assert.Equal("DAL @ BOS Moneyline", Text("bet_description", 0));
+            Assert.Equal("BOS -280", Text("bet_taken", 0));
             Choose("sport_select_select", "NFL");
             Assert.Equal("NFL (8-1) +6.29", Text("user_record"));
             Choose("type_select_select", "Spread");

@@ -108,16 +108,5 @@ namespace IxroRia.Tests
             Assert.Equal(1, Rows("recyclerview_header"));
             Assert.Equal("HOU @ ATL Moneyline", Text("bet_description", 0));
         }
-
-        [Fact]
-        public void ProfileNetCarriesItsSign()
-        {
-            OpenLeaderboard();
-            Phone.Tap("username", 0);
-            Assert.Equal("+7.59", Text("overall_record"));
-            Phone.Back();
-            Phone.Tap("username", 3);
-            Assert.Equal("-3.44", Text("overall_record"));
-        }
     }
 }

@@ -59,6 +59,9 @@ namespace IxroRia.Tests
         {
             Phone.Launch();
             Phone.Tap("show_new_user_button");
+            Phone.Back();
+            Assert.Contains("show_new_user_button", Phone.Screen());
+            Phone.Tap("show_new_user_button");
             Phone.Tap("terms_of_use_button");
             Phone.Tap("terms_of_service_button");
             lock (Host.Browser)
