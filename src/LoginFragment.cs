@@ -57,10 +57,10 @@ namespace IxroRia
                 password_et.Text = password;
             }
 
-            view.FindViewById(Resource.Id.loginBtn).Click += (c, e) => {
+            view.FindViewById(Resource.Id.loginBtn).Click += async (c, e) => {
 
                 // The typed text is sent, not the saved values, so edits take effect.
-                var authSuccess = Task.Run(() => _authUtils.login(username_et.Text, password_et.Text)).Result;
+                var authSuccess = await Task.Run(() => _authUtils.login(username_et.Text, password_et.Text));
                 if (authSuccess)
                 {
                     // Set on every successful sign-in, before the tab screen starts.

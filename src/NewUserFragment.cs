@@ -47,14 +47,12 @@ namespace IxroRia
                 ((Android.App.Activity)Activity).OnBackPressed();
             };
 
-            view.FindViewById(Resource.Id.create_user_button).Click += delegate {
+            view.FindViewById(Resource.Id.create_user_button).Click += async delegate {
                 var task = Task.Run(() => {
                     return _authUtils.register(username_et.Text, email_et.Text, password_et.Text);
                 });
 
-                // Blocks the UI thread until registration answers, since Result waits on both
-                // tasks.
-                var responseString = task.Result.Content.ReadAsStringAsync().Result;
+                var responseString = await (await task).Content.ReadAsStringAsync();
                 bool success;
                 // A refused or unsent request, or any response mentioning "errors", is a failure.
                 if (!task.Result.IsSuccessStatusCode || responseString.Contains("errors"))

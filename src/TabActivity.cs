@@ -74,7 +74,7 @@ namespace IxroRia
 
         private IxroRia.Utilities.AuthUtils _authUtils = new IxroRia.Utilities.AuthUtils();
 
-        protected override void OnCreate(Android.OS.Bundle savedInstanceState)
+        protected override async void OnCreate(Android.OS.Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
             Xamarin.Essentials.Platform.Init(this, savedInstanceState);
@@ -94,7 +94,7 @@ namespace IxroRia
             var obreRaUser = DataManager.Manager.obreRaUser;
 
 
-            Login();
+            await Login();
 
             // Set our view from the "main" layout resource
             SetContentView(Resource.Layout.Main);
@@ -158,18 +158,18 @@ namespace IxroRia
             return base.OnSupportNavigateUp();
         }
 
-        private void Login()
+        private async Task Login()
         {
             string username = this.SettingsManager.Read<string>("USERNAME");
             string password = this.SettingsManager.Read<string>("PASSWORD");
             Task<JallaTra.Core.Models.EBTokenObject> task = Task.Run(() => IxroRia.Utilities.Utils.getObreRaToken());
-            DataManager.Manager.obreRaUser = task.Result;
+            DataManager.Manager.obreRaUser = await task;
 
             if (username != null && password != null)
             {
                 if (username != null && password != null)
                 {
-                    bool result = System.Threading.Tasks.Task.Run(() => _authUtils.login(username, password)).Result;
+                    bool result = await System.Threading.Tasks.Task.Run(() => _authUtils.login(username, password));
                 }
             }
 
@@ -267,7 +267,7 @@ namespace IxroRia
             }
             else
             {
-                var state = GetState(location.Latitude, location.Longitude);
+                var state = await Task.Run(() => GetState(location.Latitude, location.Longitude));
                 this.SettingsManager.Write<string>("STATE", state.ToLower());
 
 
@@ -457,7 +457,7 @@ namespace IxroRia
 
             string lastLoginString = this.SettingsManager.Read<string>("LASTLOGIN");
             if (lastLoginString != null)
-                lastLogin = DateTime.Parse(lastLoginString);
+                lastLogin = DateTime.Parse(lastLoginString, null, System.Globalization.DateTimeStyles.AssumeUniversal);
 
             this.SettingsManager.Write<string>("LASTLOGIN", DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd HH:mm"));
 
@@ -547,7 +547,7 @@ namespace IxroRia
                         ties++;
                 }
                 long current_streak = 0;
-                if (DataManager.Manager.obreRaUser.data.user.streak != null)
+                if (DataManager.Manager.obreRaUser.data.user.streak?.Count > 0)
                 {
                     current_streak = DataManager.Manager.obreRaUser.data.user.streak[0].correct;
                 }
@@ -623,7 +623,7 @@ namespace IxroRia
                 }
                 else
                 {
-                    lockSubtitle.Text = "Your Lock Bet lost";
+                    lockSubtitle.Text = lockBetPick != null ? "Your Lock Bet lost" : "";
                     subTitle.Text = "Make a lock bet & start a new streak!";
                 }
 

@@ -63,6 +63,7 @@ namespace IxroRia.Utilities
                     _settingsManager.Write("PASSWORD",password_text);
                     return true;
                 } catch ( Exception e ) {
+                    Log.Debug("AuthUtils", "err = " + e.ToString());
                     return false;
                 }
             }
@@ -122,7 +123,7 @@ namespace IxroRia.Utilities
                     var result = await response.Content.ReadAsStringAsync();
                     Log.Debug("AuthUtils", "result = " + result);
 
-                    if ( result == null || result.Contains("error") ) {
+                    if ( result == null || result.Contains("error") || !response.IsSuccessStatusCode ) {
                         return response;
                     }
 
