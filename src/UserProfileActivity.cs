@@ -61,27 +61,26 @@ namespace IxroRia
 			{
 				res = Intent.GetStringExtra(USER_KEY);
 
-				// A missing extra leaves res null, and the user must be present for the avatar
-				// lookup below.
+				// JSON "null" leaves mUser null; the avatar then shows its placeholder and the rest
+				// of the screen stays empty.
 				mUser = JsonConvert.DeserializeObject<EBUser>(res, UserProfileActivity.DefaultSerializerSettings);
 			}
 
 			Button backButton = FindViewById<Button>(Resource.Id.settings_back_button);
 			backButton.BringToFront();
-			backButton.Click += (c, e) =>
+			backButton.Click += async (c, e) =>
 			{
 				DataManager.Manager.obreRaUser = null;
-				// Result blocks the UI thread until the new token arrives before returning to the
-				// main screen.
+				// The new token is awaited off the UI thread before returning to the main screen.
 				Task<EBTokenObject> getTokenTask = Task.Run(() => Utilities.Utils.getObreRaToken());
-				DataManager.Manager.obreRaUser = getTokenTask.Result;
+				DataManager.Manager.obreRaUser = await getTokenTask;
 				StartActivity(new Intent(this, typeof(MainActivity)));
 			};
 
 			mAvatar = FindViewById<AppCompatImageView>(Resource.Id.avatar_view);
 			// Shows the account icon until the circular avatar loads.
 			Picasso.With(this)
-			   .Load(Utils.getProfileImageUrl(mUser.id))
+			   .Load(mUser == null ? null : Utils.getProfileImageUrl(mUser.id))
 				 .Placeholder(Utils.setCircularImage(Resource.Drawable.eb_account_icon))
 				.Transform(new Classes.Transformations.CircleTransformation(0, "000000"))
 				.Into(mAvatar);
@@ -98,69 +97,73 @@ namespace IxroRia
 
 			if (mUser != null)
 			{
-				// Each Result call waits on the UI thread for the network request.
-				Task<EBUserRoot> laundry = Task.Run(() => DataManager.Manager.getUser(mUser.id));
-
-				EBUserRoot thisUserObject = laundry.Result;
-
-				// Any non-200 status is taken as an expired session: a fresh token is fetched,
-				// stored credentials are used to log in again, and the user is requested once
-				// more.
-				if (thisUserObject.status != 200)
+				Task.Run(() =>
 				{
-					Task<EBTokenObject> getTokenTask = Task.Run(() => Utilities.Utils.getObreRaToken());
-					DataManager.Manager.obreRaUser = getTokenTask.Result;
+					// Each Result call below waits on this pool thread, not the UI thread; the views
+					// are filled on the UI thread.
+					Task<EBUserRoot> laundry = Task.Run(() => DataManager.Manager.getUser(mUser.id));
 
-					string username = _settingsManager.Read<String>("USERNAME");
-					string password = _settingsManager.Read<String>("PASSWORD");
+					EBUserRoot thisUserObject = laundry.Result;
 
-					// The login result is not checked; the second request decides what is shown.
-					if (username != null && password != null)
+					// Any non-200 status is taken as an expired session: a fresh token is fetched,
+					// stored credentials are used to log in again, and the user is requested once
+					// more.
+					if (thisUserObject.status != 200)
 					{
-						Task<bool> loginTask = Task.Run(() => _authUtils.login(username, password));
-						bool login = loginTask.Result;
-					}
+						Task<EBTokenObject> getTokenTask = Task.Run(() => Utilities.Utils.getObreRaToken());
+						DataManager.Manager.obreRaUser = getTokenTask.Result;
 
-					laundry = Task.Run(() => DataManager.Manager.getUser(mUser.id));
-					thisUserObject = laundry.Result;
-				}
+						string username = _settingsManager.Read<String>("USERNAME");
+						string password = _settingsManager.Read<String>("PASSWORD");
 
-				EBRecord record = null;
-
-				// Only the first record is used as the overall record.
-				if (thisUserObject?.data?.records != null && thisUserObject.data.records.Count > 0)
-				{
-					record = thisUserObject.data.records.ElementAt(0);
-				}
-
-				TextView overallRecord = FindViewById<TextView>(Resource.Id.overall_record);
-
-				RunOnUiThread(() =>
-				{
-					if (record != null)
-					{
-						Log.Debug(Class.SimpleName, "Record = " + record.correct + "-" + record.incorrect + " net = " + record.net);
-						mRecord_tv.Text = record.correct + " - " + record.incorrect;
-						// Positive net values get an explicit plus sign, for example 5 becomes
-						// "+5", while zero and negatives print as they are.
-						if (record.net > 0)
+						// The login result is not checked; the second request decides what is shown.
+						if (username != null && password != null)
 						{
-							overallRecord.Text = "+" + record.net;
+							Task<bool> loginTask = Task.Run(() => _authUtils.login(username, password));
+							bool login = loginTask.Result;
 						}
-						else
-						{
-							overallRecord.Text = record.net.ToString();
-						}
+
+						laundry = Task.Run(() => DataManager.Manager.getUser(mUser.id));
+						thisUserObject = laundry.Result;
 					}
 
-					EBRecord streak = null;
+					EBRecord record = null;
 
-					// If there is no streak entry the streak text keeps its layout default.
-					if (thisUserObject.data.streak != null && thisUserObject.data.streak.Count > 0)
+					// Only the first record is used as the overall record.
+					if (thisUserObject?.data?.records != null && thisUserObject.data.records.Count > 0)
 					{
-						streak = thisUserObject.data.streak.ElementAt(0);
-						streak_tv.Text = streak == null ? "0" : streak.correct.ToString();
+						record = thisUserObject.data.records.ElementAt(0);
 					}
+
+					TextView overallRecord = FindViewById<TextView>(Resource.Id.overall_record);
+
+					RunOnUiThread(() =>
+					{
+						if (record != null)
+						{
+							Log.Debug(Class.SimpleName, "Record = " + record.correct + "-" + record.incorrect + " net = " + record.net);
+							mRecord_tv.Text = record.correct + " - " + record.incorrect;
+							// Positive net values get an explicit plus sign, for example 5 becomes
+							// "+5", while zero and negatives print as they are.
+							if (record.net > 0)
+							{
+								overallRecord.Text = "+" + record.net;
+							}
+							else
+							{
+								overallRecord.Text = record.net.ToString();
+							}
+						}
+
+						EBRecord streak = null;
+
+						// If there is no streak entry the streak text keeps its layout default.
+						if (thisUserObject?.data?.streak != null && thisUserObject.data.streak.Count > 0)
+						{
+							streak = thisUserObject.data.streak.ElementAt(0);
+							streak_tv.Text = streak == null ? "0" : streak.correct.ToString();
+						}
+					});
 				});
 
 				// The bets list is added only when a user was passed in.

@@ -11,6 +11,7 @@ using IxroRia.Analytics;
 using IxroRia.CrashInfo;
 using IxroRia.Utilities;
 using JallaTra.Core.Models;
+using Newtonsoft.Json;
 
 namespace IxroRia.UserProfile
 {
@@ -33,17 +34,24 @@ namespace IxroRia.UserProfile
         public static readonly string CURRENT_SPORT_KEY = "CURRENT_SPORT_KEY";
 
         /// <summary>
-        /// The fragment needs the user passed in. No parameterless constructor exists, so Android
-        /// cannot recreate this fragment from saved state.
+        /// The fragment needs the user passed in. It is also kept as JSON in the arguments, from which
+        /// a fragment that Android recreates with the parameterless constructor reads it back.
         /// </summary>
         public UserBetsFragment(EBUser user)
         {
             mUser = user;
+            Arguments = new Android.OS.Bundle();
+            Arguments.PutString(UserProfileActivity.USER_KEY, JsonConvert.SerializeObject(user, UserProfileActivity.DefaultSerializerSettings));
+        }
+
+        public UserBetsFragment()
+        {
         }
 
         public override View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container,
             Android.OS.Bundle savedInstanceState)
         {
+            mUser ??= JsonConvert.DeserializeObject<EBUser>(Arguments.GetString(UserProfileActivity.USER_KEY), UserProfileActivity.DefaultSerializerSettings);
             return inflater.Inflate(Resource.Layout.layout_recyclerview, container, false);
         }
 
@@ -75,12 +83,13 @@ namespace IxroRia.UserProfile
             getResolved(1, currentAll);
         }
 
-        private void getResolved(int page = 1, bool all = false)
+        private async void getResolved(int page = 1, bool all = false)
         {
             try
             {
                 currentAll = all;
-                var resolvedBets = getBets(page, currentAll);
+                var choice = mSportSelector.Text;
+                var resolvedBets = await Task.Run(() => getBets(page, currentAll));
                 var myBets = new List<EBMyBetData>();
                 if (resolvedBets?.data != null)
                     foreach (var game in resolvedBets.data.games)
@@ -93,6 +102,8 @@ namespace IxroRia.UserProfile
                 myBets = myBets.OrderByDescending(arg => DateTime.Parse(arg.thisGame.date)).ToList();
                 Activity.RunOnUiThread(() =>
                 {
+                    // A later menu choice has replaced this load.
+                    if (mSportSelector.Text != choice) return;
                     // This record value is never used. The displayed text comes from the record in
                     // the response only.
                     EBRecord record = null;
@@ -128,7 +139,7 @@ namespace IxroRia.UserProfile
             try
             {
                 var unresolved = DataManager.Manager.getUnresolvedBets(mUser.id);
-                if (DataManager.Manager.myUnresolved.status != 200)
+                if (unresolved.status != 200)
                 {
                     var token = Task.Run(Utils.getObreRaToken);
                     DataManager.Manager.obreRaUser = token.Result;
@@ -147,6 +158,8 @@ namespace IxroRia.UserProfile
                 myBets = myBets.OrderBy(arg => DateTime.Parse(arg.thisGame.date)).ToList();
                 Activity.RunOnUiThread(() =>
                 {
+                    // A later menu choice has replaced this load.
+                    if (!currentUnresolved) return;
                     mAdapter = new GameDetailAdapter(Activity, myBets, false);
                     mRecyclerView.SetAdapter(mAdapter);
                     mLayoutManager = new LinearLayoutManager(Activity, LinearLayoutManager.Vertical, false);
@@ -196,9 +209,12 @@ namespace IxroRia.UserProfile
             }
         }
 
-        private void getStreakData()
+        private async void getStreakData()
         {
-            var data = getBets(1, true, true);
+            var choice = mSportSelector.Text;
+            var data = await Task.Run(() => getBets(1, true, true));
+            // A later menu choice has replaced this load.
+            if (mSportSelector.Text != choice) return;
             var myBets = new List<EBMyBetData>();
             if (data?.data != null && data.data.games != null)
                 myBets.AddRange(data.data?.games.SelectMany(game => game.cards,
@@ -280,9 +296,8 @@ namespace IxroRia.UserProfile
                     if (eveBetData.status != 200)
                     {
                         var token = Task.Run(Utils.getObreRaToken);
-                        // .Result blocks the calling thread until the token task finishes. The
-                        // calling paths here run on the UI thread except UNRESOLVED, so the UI
-                        // waits on that network call.
+                        // .Result blocks the calling thread until the token task finishes; the
+                        // callers run this method off the UI thread.
                         DataManager.Manager.obreRaUser = token.Result;
                         var username = _settingsManager.Read<string>("USERNAME");
                         var password = _settingsManager.Read<string>("PASSWORD");
@@ -334,8 +349,7 @@ namespace IxroRia.UserProfile
                     currentAll = false;
                     currentStreak = false;
                     currentUnresolved = true;
-                    // Only UNRESOLVED loads off the UI thread. GetUnresolved posts its view
-                    // changes back with RunOnUiThread.
+                    // GetUnresolved posts its view changes back with RunOnUiThread.
                     Task.Run(() => { GetUnresolved(); });
                     break;
                 default:

@@ -71,6 +71,22 @@ namespace IxroRia.Tests
         }
 
         [Fact]
+        public void ProfileRenewsExpiredSessionForOpenBetsAndOpensWithServerGone()
+        {
+            OpenLeaderboard();
+            Phone.Tap("username", 2);
+            DataManager.Manager.obreRaUser.data.code = "expired";
+            Choose("my_bets_sport_selector", "UNRESOLVED");
+            Assert.Equal("BOS @ SEA Moneyline", Text("bet_description", 0));
+            Phone.Back();
+            StubServer.ServerApp.Stop();
+            Phone.Tap("username", 2);
+            var screen = Phone.Screen();
+            Assert.Contains("username TextView \"underdogdan\"", screen);
+            Assert.DoesNotContain("crash:", screen);
+        }
+
+        [Fact]
         public void AdviceAuthorWithNoGroupsOpensProfileWithSignInPrompt()
         {
             OpenLeaderboard();
