@@ -131,7 +131,7 @@ namespace IxroRia.BetBreakdown
             mAdviceRecyclerView = view.FindViewById<RecyclerView>(Resource.Id.rv_odds);
 
 
-            GetData();
+            Task.Run(GetData);
             mBetRecyclerView.SetAdapter(mBetAdapter);
             mBetRecyclerView.SetLayoutManager(mBetLayoutManager);
 

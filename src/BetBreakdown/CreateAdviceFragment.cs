@@ -40,6 +40,14 @@ namespace IxroRia.BetBreakdown
             thisGame = betData.thisGame;
         }
 
+        /// <summary>
+        /// Android needs a parameterless constructor to recreate a fragment. CreateAdviceActivity
+        /// replaces that instance with one made from its intent's bet.
+        /// </summary>
+        public CreateAdviceFragment()
+        {
+        }
+
         private FirebaseAnalytics mFirebaseAnalytics;
         protected readonly ISettingsManager SettingsManager = new SettingsManager();
         private SettingsManager _settingsManager = new SettingsManager();
@@ -79,6 +87,10 @@ namespace IxroRia.BetBreakdown
                 if (currentSize > 0)
                 {
                     this.postButton.Enabled = true;
+                }
+                else
+                {
+                    this.postButton.Enabled = false;
                 }
             };
             this.postButton.Click += (c, e) => { postAdvice(); };
@@ -120,12 +132,9 @@ namespace IxroRia.BetBreakdown
                     {
                         if (error.status == 401)
                         {
-                            var main = (TabActivity)Activity.Parent.Parent;
+                            var _GetTokenTask = Task.Run(() => Utils.getObreRaToken());
 
-
-                            var _GetTokenTask = Task.Run(() => main.getObreRaToken());
-
-                            DataManager.Manager.obreRaUser = _GetTokenTask.Result;
+                            DataManager.Manager.obreRaUser = await _GetTokenTask;
 
 
                             var username = this.SettingsManager.Read<string>("USERNAME");
@@ -134,13 +143,18 @@ namespace IxroRia.BetBreakdown
                             if (username != null && password != null)
                             {
 
-                                var _LoginTask = Task.Run(() => main.login(username, password));
+                                var _LoginTask = Task.Run(() => _authUtils.login(username, password));
 
-                                var isAuthenticated = _LoginTask.Result;
-                               
-
-                                
+                                var isAuthenticated = await _LoginTask;
+                                if (isAuthenticated)
+                                {
+                                    postAdvice();
+                                }
                             }
+                        }
+                        else
+                        {
+                            Toast.MakeText(Android.App.Application.Context, error.message, ToastLength.Long).Show();
                         }
                     }
                     else {
@@ -151,6 +165,7 @@ namespace IxroRia.BetBreakdown
                 catch (Exception ex)
                 {
                     Console.WriteLine("exception = " + ex.ToString());
+                    Toast.MakeText(Android.App.Application.Context, "Something went wrong. Please try again later.", ToastLength.Long).Show();
                 }
             }
           

@@ -37,6 +37,13 @@ namespace IxroRia.Tests
             Phone.Tap("bu_create_advice_post");
             Assert.Contains("== BetBreakdownActivity ==", Phone.Screen());
             Assert.Contains(DataManager.Manager.getAdvice(10501).data, a => a.content == "Points value" && a.user.username == "sharpshooter");
+            // A post refused for a run-out token renews it, signs in again and posts.
+            Phone.Tap("fab_add_advice");
+            Phone.Type("txt_create_advice", "Still like it");
+            DataManager.Manager.obreRaUser.data.code = "expired";
+            Phone.Tap("bu_create_advice_post");
+            Assert.Contains("== BetBreakdownActivity ==", Phone.Screen());
+            Assert.Contains(DataManager.Manager.getAdvice(10501).data, a => a.content == "Still like it");
         }
 
         [Fact]

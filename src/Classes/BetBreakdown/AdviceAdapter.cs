@@ -139,7 +139,7 @@ namespace IxroRia.Classes.BetBreakdown
                 dialog.Show();
             }
 
-            private void confirmFlag()
+            private async void confirmFlag()
             {
                 // Flagging relies on the activity being a BetBreakdownActivity, whose progress bar
                 // is shown while the report is sent.
@@ -150,7 +150,7 @@ namespace IxroRia.Classes.BetBreakdown
                 });
                 // True shows a "Complete" dialog and false shows an error. Both paths hide the
                 // progress bar again.
-                bool flagResult = Task.Run(async () => await Utils.SendFlag(myAdvice)).Result;
+                bool flagResult = await Task.Run(async () => await Utils.SendFlag(myAdvice));
                 if (flagResult)
                 {
                     AlertDialog errorDialog = null;

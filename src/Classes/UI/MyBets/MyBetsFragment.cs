@@ -177,7 +177,8 @@ namespace IxroRia.Classes.UI.MyBets
                 }
                 else
                 {
-                    Task.Run(getData);
+                    currentLock = false;
+                    showUnresolvedBets();
                 }
             }
             else
@@ -236,27 +237,27 @@ namespace IxroRia.Classes.UI.MyBets
             {
                 case "All Bets":
                     current_bet_type = null;
-                    Task.Run(() => getResolved("all", 1, false, currentAll));
+                    Task.Run(() => getResolved("all", 1, currentLock, currentAll));
                     break;
                 case "Moneyline":
                     current_bet_type = "moneyline";
-                    Task.Run(() => getResolved("moneyline", 1, false, currentAll));
+                    Task.Run(() => getResolved("moneyline", 1, currentLock, currentAll));
                     break;
                 case "Spread":
                     current_bet_type = "spread";
-                    Task.Run(() => getResolved("spread", 1, false, currentAll));
+                    Task.Run(() => getResolved("spread", 1, currentLock, currentAll));
                     break;
                 case "Total":
                     current_bet_type = "total";
-                    Task.Run(() => getResolved("total", 1, false, currentAll));
+                    Task.Run(() => getResolved("total", 1, currentLock, currentAll));
                     break;
                 case "Game Props":
                     current_bet_type = "game-props";
-                    Task.Run(() => getResolved("game-props", 1, false, currentAll));
+                    Task.Run(() => getResolved("game-props", 1, currentLock, currentAll));
                     break;
                 case "Player Props":
                     current_bet_type = "player-props";
-                    Task.Run(() => getResolved("player-props", 1, false, currentAll));
+                    Task.Run(() => getResolved("player-props", 1, currentLock, currentAll));
                     break;
                 case "Futures":
                     current_bet_type = "futures";
@@ -326,6 +327,8 @@ namespace IxroRia.Classes.UI.MyBets
             isClosedBets = true;
             // Switching to closed picks always starts unfiltered: all types, all sports, first
             // page.
+            sport_select.Text = "ALL";
+            type_select.Text = "All Bets";
             currentPage = 1;
             noMorePages = false;
             Task.Run(() =>
@@ -341,9 +344,9 @@ namespace IxroRia.Classes.UI.MyBets
             type_select.Visibility = Android.Views.ViewStates.Visible;
             type_select_arrow.Visibility = Android.Views.ViewStates.Visible;
             sport_select_arrow.Visibility = Android.Views.ViewStates.Visible;
-            // Called straight from the menu click, with no Task.Run, and uses the type and page
-            // left by the last closed or lock request.
-            getLockedBets(current_type, currentPage);
+            // Runs on a worker thread, because getLockedBets blocks on network calls. Uses the type
+            // and page left by the last closed or lock request.
+            Task.Run(() => getLockedBets(current_type, currentPage));
         }
 
         /// <summary>
@@ -523,7 +526,7 @@ namespace IxroRia.Classes.UI.MyBets
             }
             catch (Exception e)
             {
-                SetupAdapter(null, true);
+                Activity.RunOnUiThread(() => SetupAdapter(null, true));
                 IxroRia.Analytics.EventLogger.Logger.logEvent(CrashInfo.Logging.GetStackTrace(e, this.Class.SimpleName));
             }
 
@@ -548,7 +551,8 @@ namespace IxroRia.Classes.UI.MyBets
                     myBets.AddRange(resolvedBets.data.games.SelectMany(game => 
                         game.cards, (game, card) => new EBMyBetData { thisBet = card, thisGame = game }));
                 }
-                myBets = myBets.OrderByDescending(arg => DateTime.Parse(arg.thisGame.date)).ToList();
+                // A game with no date (a futures card's) sorts last.
+                myBets = myBets.OrderByDescending(arg => arg.thisGame.date == null ? DateTime.MinValue : DateTime.Parse(arg.thisGame.date)).ToList();
                 Activity.RunOnUiThread(() =>
                 {
                     user_record.Text = "";
@@ -707,8 +711,9 @@ namespace IxroRia.Classes.UI.MyBets
                         myBets.AddRange(DataManager.Manager?.myUnresolved?.data?.games?.SelectMany(game =>
                             game.cards, (game, card) => new EBMyBetData { thisBet = card, thisGame = game }));
                     }
-                    // Open picks are listed soonest first, the opposite of the closed list.
-                    myBets = myBets.OrderBy(arg => DateTime.Parse(arg.thisGame.date)).ToList();
+                    // Open picks are listed soonest first, the opposite of the closed list. A game
+                    // with no date (a futures card's) sorts last.
+                    myBets = myBets.OrderBy(arg => arg.thisGame.date == null ? DateTime.MaxValue : DateTime.Parse(arg.thisGame.date)).ToList();
                     Activity.RunOnUiThread(() =>
                     {
                         SetupAdapter(myBets);
@@ -719,7 +724,7 @@ namespace IxroRia.Classes.UI.MyBets
                 }
                 else
                 {
-                    SetupAdapter(null);
+                    Activity.RunOnUiThread(() => SetupAdapter(null));
                     Activity.RunOnUiThread(() => mProgressBar.SetVisibility(ViewStates.Gone));
                 }
 
