@@ -289,6 +289,8 @@ namespace IxroRia
                 // schedule, layouts or highlight left by the card it showed before.
                 items.lock_bet_view.Visibility = ViewStates.Gone;
                 items.schedule.Visibility = ViewStates.Gone;
+                items.lock_bet_button.Visibility = ViewStates.Gone;
+                items.ItemView.SetBackgroundResource(Resource.Drawable.items_layout);
 
                 // Walks every pick on every market of every card in this game, not just this card.
                 // Each pick overwrites the background and the lock button, so only the last pick
@@ -322,6 +324,7 @@ namespace IxroRia
                 items.combined_text.Visibility = ViewStates.Visible;
                 items.away_logo.Visibility = ViewStates.Visible;
                 items.away_team.Visibility = ViewStates.Visible;
+                items.home_bet_value_tv.Visibility = ViewStates.Visible;
                 items.away_bet_value_tv.SetBackgroundResource(Resource.Drawable.ic_outline_load_screen);
                 items.home_bet_value_tv.SetBackgroundResource(Resource.Drawable.ic_outline_load_screen);
 
@@ -342,11 +345,11 @@ namespace IxroRia
 
                     items.player_prop_text.Text = myCard.player.first_name + " " + myCard.player.last_name;
                     // A single-market prop has no second side. Reusing markets[0] as secondBet
-                    // keeps the non-null checks further down working, and the home value view is
-                    // hidden.
+                    // (the holder's and this bind's) keeps the non-null checks further down
+                    // working, and the home value view is hidden.
                     if (myCard.markets.Count == 1)
                     {
-                        items.secondBet = myCard.markets[0];
+                        items.secondBet = secondBet = myCard.markets[0];
                         items.home_bet_value_tv.Visibility = ViewStates.Gone;
                     }
                         
@@ -370,11 +373,15 @@ namespace IxroRia
                     // First-score and moneyline cards have no line value, so both value views keep
                     // the text set in the layout. Every other stat shows the first letter of the
                     // market type, then the value, then the payout, for example "o47.5 (-110)".
-                    // The "0.0" format only applies to the first side.
+                    // The "0.0" format only applies to the first side. A card with one market has
+                    // no second side, and its home value view is hidden.
                     if(!myCard.stat.Equals("first score") && !myCard.stat.Equals("moneyline"))
                     {
                         items.away_bet_value_tv.Text = firstBet.type.ElementAt(0) + firstBet.value.ToString("0.0") + " (" + firstBet.payout + ")";
-                        items.home_bet_value_tv.Text = secondBet.type.ElementAt(0).ToString() + secondBet.value + " (" + secondBet.payout + ")";
+                        if (secondBet != null)
+                            items.home_bet_value_tv.Text = secondBet.type.ElementAt(0).ToString() + secondBet.value + " (" + secondBet.payout + ")";
+                        else
+                            items.home_bet_value_tv.Visibility = ViewStates.Gone;
                     }
                     
 
@@ -388,7 +395,7 @@ namespace IxroRia
                     // Picks one of three header layouts: a single team taken from the card itself,
                     // both teams of the game when neither the markets nor the card name a team, or
                     // each market's own team.
-                    if (firstBet.team == null && secondBet.team == null && myCard.team != null)
+                    if (firstBet.team == null && secondBet?.team == null && myCard.team != null)
                     {
                         items.one_team_layout.Visibility = ViewStates.Visible;
                         items.combined_text.Visibility = ViewStates.Gone;
@@ -449,7 +456,7 @@ namespace IxroRia
                             items.away_team.Text = firstBet?.team?.hashtag;
                         }
 
-                        if (secondBet.team != null)
+                        if (secondBet?.team != null)
                         {
                             var imageUrlStr = game.home.logo;
                             Android.Util.Log.Debug(Utils.GetFileAndLineNumber(), "image URL: " + imageUrlStr);
@@ -539,7 +546,7 @@ namespace IxroRia
                         }
                             
                     }
-                    if (items.secondBet.user_picks != null && items.secondBet.user_picks.Count > 0)
+                    if (items.secondBet?.user_picks != null && items.secondBet.user_picks.Count > 0)
                     {
                         if (myCard.stat.Equals("spread"))
                         {

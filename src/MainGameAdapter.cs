@@ -133,7 +133,7 @@ namespace IxroRia
 
         /// <summary>
         /// A card's two markets, the away side (or the over) first; null when the card is not this
-        /// game's (BindData keeps the last game's card) or has fewer than two markets.
+        /// game's (BindData's empty card when the game has none) or has fewer than two markets.
         /// </summary>
         private static EBMarket[] Sides(EBGame game, EBCard card)
         {

@@ -97,12 +97,15 @@ namespace IxroRia
 		}
 		
 		/// <summary>
-		/// Takes the first card for each stat name and keeps the previous card when the game has
-		/// none, so a recycled holder can carry over a card from another game.
+		/// Takes the first card for each stat name, or an empty card when the game has none, so a
+		/// recycled holder carries over no card from another game.
 		/// </summary>
 		public void BindData(EBGame game)
 		{
 			ebGame = game;
+			moneyLineCard = new EBCard();
+			spreadCard = new EBCard();
+			totalCard = new EBCard();
 			// Equals is called on stat, so a card with a null stat throws here.
 			List<EBCard> moneylineCard = ebGame.cards.Where(arg => arg.stat.Equals("moneyline")).ToList(); 
 			if (moneylineCard.Count > 0)

@@ -93,6 +93,18 @@ namespace IxroRia.Tests
         }
 
         [Fact]
+        public void GameDetailTabsFindTheirGroupsWhenSomeAreMissing()
+        {
+            OpenTabScreen("sharpshooter", "lockitin1");
+            Phone.Tap("NBA");
+            Phone.Tap("main_screen_txt_view_right");
+            Phone.Tap("home_team", 0);
+            Assert.DoesNotContain("TeamPropsBtn", Phone.Screen());
+            Phone.Tap("PlayerPropsBtn");
+            Assert.Equal("S. Dunk points", Text("bet_description", 0));
+        }
+
+        [Fact]
         public void MakePremiumOpensTheBetSlipOfThePick()
         {
             OpenTabScreen("sharpshooter", "lockitin1");

@@ -43,6 +43,8 @@ namespace IxroRia.Classes.UI.Games
         private FirebaseAnalytics mFirebaseAnalytics;
         public EBGame mGame;
         private readonly List<string> mBetTypes = new List<string>();
+        // The bucket each tab shows, by mCurrentBetType: lines, game props, team props, player props.
+        private static readonly string[] TabBuckets = { "GAME LINES", "GAME PROPS", "TEAM PROPS", "PLAYER PROPS" };
         public static readonly string GAME_DATA_KEY = "GAME_DATA_KEY";
         private readonly SettingsManager _settingsManager = new SettingsManager();
         private int mCurrentBetType;
@@ -118,7 +120,7 @@ namespace IxroRia.Classes.UI.Games
                         // The result is null when games[0] is null, and the check below covers
                         // that case.
                         cardBags = myData.data.games[0]?.cards.Where(arg =>
-                            arg.bucket.ToUpper().Equals(mBetTypes[mCurrentBetType])).ToList();
+                            arg.bucket.ToUpper().Equals(TabBuckets[mCurrentBetType])).ToList();
                     }
 
                     if (cardBags != null)
@@ -155,7 +157,7 @@ namespace IxroRia.Classes.UI.Games
                     if (mBetTypes?.Count > 0)
                     {
                         cardBags = myData.data.games[0]?.cards.Where(arg =>
-                            arg.bucket.ToUpper().Equals(mBetTypes[mCurrentBetType])).ToList();
+                            arg.bucket.ToUpper().Equals(TabBuckets[mCurrentBetType])).ToList();
                     }
 
                     if (cardBags != null)
@@ -192,7 +194,7 @@ namespace IxroRia.Classes.UI.Games
                     if (mBetTypes.Count > 0)
                     {
                         cardBags = myData.data.games[0]?.cards.Where(arg =>
-                            arg.bucket.ToUpper().Equals(mBetTypes[mCurrentBetType])).ToList();
+                            arg.bucket.ToUpper().Equals(TabBuckets[mCurrentBetType])).ToList();
                     }
 
                     foreach (var card in cardBags)
@@ -224,7 +226,7 @@ namespace IxroRia.Classes.UI.Games
                     if (mBetTypes.Count > 0)
                     {
                         cardBags = myData.data.games[0]?.cards.Where(arg =>
-                            arg.bucket.ToUpper().Equals(mBetTypes[mCurrentBetType])).ToList();
+                            arg.bucket.ToUpper().Equals(TabBuckets[mCurrentBetType])).ToList();
                     }
 
                     foreach (var card in cardBags)
@@ -253,14 +255,13 @@ namespace IxroRia.Classes.UI.Games
             // that thread rather than the UI thread. The first request is keyed by mGame.sport and
             // xid.
             var task = Task.Run(() => { return DataManager.Manager.getBets($"games/{mGame.sport.ToLower()}/{mGame.xid}"); });
-            Android.Util.Log.Debug(Class.SimpleName, $"path: games/{DataManager.Manager.PreferredSport.Hashtag.ToLower()}/{mGame.xid}");
+            Android.Util.Log.Debug(Class.SimpleName, $"path: games/{mGame.sport.ToLower()}/{mGame.xid}");
 
             myData = task.Result;
 
             var main = (TabActivity)Activity;
             // Any status other than 200 triggers a token refresh, a login when stored credentials
-            // exist, and one retry. The retry path uses PreferredSport and mGame.id, not the first
-            // request's sport and xid. There is no null check before reading status.
+            // exist, and one retry of the same path. There is no null check before reading status.
             if (myData.status != 200)
             {
                 var tokenTask = Task.Run(() => { return main.getObreRaToken(); });
@@ -275,7 +276,7 @@ namespace IxroRia.Classes.UI.Games
                 }
 
                 task = Task.Run(() => { return DataManager.Manager.getBets(
-                    $"games/{DataManager.Manager.PreferredSport.Hashtag.ToLower()}/{mGame.id}"); });
+                    $"games/{mGame.sport.ToLower()}/{mGame.xid}"); });
                 myData = task.Result;
             }
 
@@ -283,8 +284,8 @@ namespace IxroRia.Classes.UI.Games
             // has detached, and in that case the results are dropped silently.
             Activity?.RunOnUiThread(() =>
             {
-                // setupScroll must run before the filter below, because the filter indexes
-                // mBetTypes.
+                // setupScroll must run before the filter below, which runs only once mBetTypes
+                // holds the server's groups.
                 setupScroll();
 
                 var cardBags = new List<EBCard>();
@@ -294,29 +295,32 @@ namespace IxroRia.Classes.UI.Games
                     mGame = myData.data.games[0];
                     if (mBetTypes.Count > 0)
                     {
-                        // Cards are matched by upper-cased bucket name against
-                        // mBetTypes[mCurrentBetType], so a tab index only means something after
-                        // setupScroll has filled and ordered mBetTypes. An index past the end of
-                        // that list throws inside the filter.
+                        // Cards are matched by upper-cased bucket name against the current
+                        // tab's name in TabBuckets, whatever groups the server sent and in
+                        // whatever order.
                         cardBags = myData.data.games[0]?.cards.Where(arg =>
-                            arg.bucket.ToUpper().Equals(mBetTypes[mCurrentBetType])).ToList();
+                            arg.bucket.ToUpper().Equals(TabBuckets[mCurrentBetType])).ToList();
                     }
 
                     betsData.AddRange(cardBags.Select(card => new EBMyBetData { thisBet = card, thisGame = mGame }));
                 }
 
-                // An empty result leaves the list unset. StartPostponedEnterTransition is then
-                // never called from this path.
+                // An empty result leaves the list unset, but the postponed enter transition is
+                // still started so the screen shows.
                 if (betsData.Count > 0)
                 {
                     setUpBetsList(betsData);
+                }
+                else
+                {
+                    StartPostponedEnterTransition();
                 }
             });
         }
 
         /// <summary>
-        /// This replaces the adapter, layout manager and touch helper on every tab change. Each
-        /// call attaches a fresh ItemTouchHelper to the same RecyclerView.
+        /// This replaces the adapter, layout manager and touch helper on every tab change. The
+        /// previous ItemTouchHelper is detached before a fresh one is attached.
         /// </summary>
         private void setUpBetsList(List<EBMyBetData> betsData)
         {
@@ -327,10 +331,11 @@ namespace IxroRia.Classes.UI.Games
             mRecyclerView.SetLayoutManager(mLayoutManager);
             var callback = new EBTouchHelper.EBTouchHelper(Activity, DataManager.Manager.PreferredSport);
             callback.swipeCallback = this;
-            var touchHelper = new ItemTouchHelper(callback);
-            touchHelper.AttachToRecyclerView(mRecyclerView);
+            mItemTouchHelper?.AttachToRecyclerView(null);
+            mItemTouchHelper = new ItemTouchHelper(callback);
+            mItemTouchHelper.AttachToRecyclerView(mRecyclerView);
             // This pairs with PostponeEnterTransition in OnCreateView. The enter transition stays
-            // held until a list is first shown.
+            // held until a list, or getData's empty result, is first shown.
             StartPostponedEnterTransition();
         }
 
@@ -344,9 +349,10 @@ namespace IxroRia.Classes.UI.Games
                     mBetTypes.Add(bucket.bucket.ToUpper());
                 }
 
-                // The reorder forces "GAME LINES" to index 0 so the lines tab (mCurrentBetType 0)
-                // finds its bucket. Remove is a no-op when the name is absent, so the insert can
-                // add a bucket the server never sent.
+                // Each tab button is shown when its group came. The tabs find their buckets by
+                // name (TabBuckets), so the reorders below do not decide what a tab shows. Remove
+                // is a no-op when the name is absent, so the insert can add a bucket the server
+                // never sent.
                 if (mBetTypes.Contains("GAME PROPS") && mBetTypes.Count > 1)
                 {
                     mGamePropsBtn.Visibility = ViewStates.Visible;
@@ -358,9 +364,8 @@ namespace IxroRia.Classes.UI.Games
                     mGamePropsBtn.Visibility = ViewStates.Gone;
                 }
 
-                // "GAME PROPS" is moved to index 1 to match mCurrentBetType 1. This assumes index
-                // 0 is already filled; with an empty list Insert(1, ...) would throw, but Count >
-                // 1 rules that out here.
+                // "GAME PROPS" is moved to index 1. This assumes index 0 is already filled; with
+                // an empty list Insert(1, ...) would throw, but Count > 1 rules that out here.
                 if (mBetTypes.Contains("PLAYER PROPS") && mBetTypes.Count > 1)
                 {
                     mPlayerPropsBtn.Visibility = ViewStates.Visible;
@@ -372,9 +377,7 @@ namespace IxroRia.Classes.UI.Games
                     mPlayerPropsBtn.Visibility = ViewStates.Gone;
                 }
 
-                // "TEAM PROPS" and "PLAYER PROPS" are never moved, so tabs 2 and 3 take whatever
-                // bucket ends up at those positions after the two moves above. This depends on the
-                // order of myData.data.groups.
+                // "TEAM PROPS" and "PLAYER PROPS" are never moved; their tabs match them by name.
                 if (mBetTypes.Contains("TEAM PROPS") && mBetTypes.Count > 1)
                 {
                     mTeamProps.Visibility = ViewStates.Visible;

@@ -27,10 +27,19 @@ namespace IxroRia.Classes.UI.Games
     public class MainGamesFragment : Fragment, EBTouchHelper.ISwipeCallback, ViewTreeObserver.IOnGlobalLayoutListener, Animation.IAnimationListener
     {
 
-        public static MainGamesFragment NewInstance(ISport sport) => new MainGamesFragment()
+        // The sport's id also goes into Arguments, so a fragment the system recreates through the
+        // empty constructor finds its sport again in OnCreate.
+        public static MainGamesFragment NewInstance(ISport sport)
         {
-            sport = sport
-        };
+            var bundle = new Bundle();
+            bundle.PutInt(SPORT_ID_KEY, (int)sport.Id);
+            return new MainGamesFragment()
+            {
+                sport = sport,
+                Arguments = bundle
+            };
+        }
+        private const string SPORT_ID_KEY = "SPORT_ID_KEY";
         protected readonly ISettingsManager SettingsManager = new SettingsManager();
         private List<EBGame> mCleanData = new List<EBGame>();
         private bool mIsFirstVisit = true;
@@ -39,6 +48,9 @@ namespace IxroRia.Classes.UI.Games
 
         public List<ILegacyProjection> mOptimalList = new List<ILegacyProjection>();
         private EBBetData mBetData;
+        // Loads run one at a time, so a quick date change or a resume cannot mix two loads'
+        // mBetData, mCleanData and mOptimalList; the last to run reads the date the label shows.
+        private readonly object mLoadLock = new object();
         private AndroidX.RecyclerView.Widget.ItemTouchHelper touchHelper;
 
         private RecyclerView mCurrentGamesRecyclerView;
@@ -95,8 +107,9 @@ namespace IxroRia.Classes.UI.Games
             bundle.PutString(FirebaseAnalytics.Param.ItemName, "MainGames");
             mFirebaseAnalytics.LogEvent(FirebaseAnalytics.Event.SelectContent, bundle);
 
-            mPrefs.Edit().PutBoolean("ShouldReloadMainFragment", true);
+            mPrefs.Edit().PutBoolean("ShouldReloadMainFragment", true).Commit();
 
+            sport ??= DataManager.Manager.GetSport(Arguments.GetInt(SPORT_ID_KEY));
             date = System.DateTime.Now;
             // Opening before the season starts jumps to the season's first day, so the first
             // screen is never a date before the season.
@@ -142,7 +155,7 @@ namespace IxroRia.Classes.UI.Games
             mLeftArrow.Click += OnClickPreviousDate;
             UpdateDateLabel();
             // The data is reloaded on every resume, so the list reflects picks made elsewhere.
-            Task.Run(() => getData());
+            Task.Run(() => { lock (mLoadLock) return getData(); });
         }
 
         public override void OnPause()
@@ -411,7 +424,8 @@ namespace IxroRia.Classes.UI.Games
 
         /// <summary>
         /// This must run on the UI thread. Each call builds a new adapter, layout manager and
-        /// ItemTouchHelper for the current mCleanData, which may be null.
+        /// ItemTouchHelper for the current mCleanData, which may be null, and detaches the
+        /// previous ItemTouchHelper.
         /// </summary>
         private void setupAdapter()
         {
@@ -425,6 +439,7 @@ namespace IxroRia.Classes.UI.Games
 
             var callback = new EBTouchHelper.EBTouchHelper(Activity, sport);
             callback.swipeCallback = this;
+            touchHelper?.AttachToRecyclerView(null);
             touchHelper = new ItemTouchHelper(callback);
             touchHelper.AttachToRecyclerView(mCurrentGamesRecyclerView);
             mProg.Visibility = ViewStates.Gone;
@@ -607,7 +622,7 @@ namespace IxroRia.Classes.UI.Games
             Log.Debug(Class.SimpleName, "OnDestroy");
             mCleanData?.Clear();
             mCleanData = null;
-            mPrefs.Edit().PutBoolean("ShouldReloadMainFragment", true);
+            mPrefs.Edit().PutBoolean("ShouldReloadMainFragment", true).Commit();
         }
 
         /// <summary>
@@ -626,7 +641,7 @@ namespace IxroRia.Classes.UI.Games
             }
             UpdateDateLabel();
             mStartupLayout1.Visibility = ViewStates.Gone;
-            Task.Run(() => getData());
+            Task.Run(() => { lock (mLoadLock) return getData(); });
         }
         public void OnClickPreviousDate(object sender, EventArgs args)
         {
@@ -640,7 +655,7 @@ namespace IxroRia.Classes.UI.Games
             }
             UpdateDateLabel();
             mStartupLayout1.Visibility = ViewStates.Gone;
-            Task.Run(() => getData());
+            Task.Run(() => { lock (mLoadLock) return getData(); });
         }
 
         private void UpdateDateLabel()
