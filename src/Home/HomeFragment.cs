@@ -40,7 +40,7 @@ namespace IxroRia.Home
             return view;
         }
 
-        public override void OnViewCreated(View view, Bundle savedInstanceState)
+        public override async void OnViewCreated(View view, Bundle savedInstanceState)
         {
             base.OnViewCreated(view, savedInstanceState);  
             mPromotionRecycler = view.FindViewById<RecyclerView>(Resource.Id.promotions_layout);
@@ -52,9 +52,9 @@ namespace IxroRia.Home
             Task.Run(() => getContests());
             Task.Run(() => getArticles());
 
-            // This call finishes before the count check, so mPromotionsList already holds the
-            // downloaded items when it is tested.
-            mPromotionsList = Task.Run(() => getPromoItems()).Result;
+            // Awaited without blocking the UI thread; it finishes before the count check, so
+            // mPromotionsList already holds the downloaded items when it is tested.
+            mPromotionsList = await Task.Run(() => getPromoItems());
             if (mPromotionsList.Count > 0)
             {
                 Task.Run(() => getPromoArticles());
@@ -73,11 +73,12 @@ namespace IxroRia.Home
                 PromotionsAdapter promoAdapter = new PromotionsAdapter(feedItemsList);
                 LinearLayoutManager layoutManager = new LinearLayoutManager(Activity, LinearLayoutManager.Horizontal, false);
                 // The adapter and layout manager are built on the worker thread, but attaching
-                // them to the view must happen on the UI thread.
-                Activity.RunOnUiThread(() =>
+                // them to the view must happen on the UI thread; a fragment left meanwhile has no
+                // Activity and nothing to show.
+                Activity?.RunOnUiThread(() =>
                 { 
-                    mPromotionRecycler.SetAdapter(promoAdapter);
-                    mPromotionRecycler.SetLayoutManager(layoutManager);
+                    mContestRecyclerView.SetAdapter(promoAdapter);
+                    mContestRecyclerView.SetLayoutManager(layoutManager);
                 });
             }
         }
@@ -129,8 +130,8 @@ namespace IxroRia.Home
             ArticleRecyclerAdapter articleAdapter = new ArticleRecyclerAdapter(feedItemsList, this);
             LinearLayoutManager layoutManager = new LinearLayoutManager(Activity);
             // This runs on a worker thread, so the RecyclerView is only touched inside
-            // RunOnUiThread.
-            Activity.RunOnUiThread(() =>
+            // RunOnUiThread; a fragment left meanwhile has no Activity and nothing to show.
+            Activity?.RunOnUiThread(() =>
             {
                 mArticleRecycler.SetAdapter(articleAdapter);
                 mArticleRecycler.SetLayoutManager(layoutManager);
@@ -156,7 +157,7 @@ namespace IxroRia.Home
                 EBFeedItem currentItem = mPromotionsList[i];
             }
 
-            Activity.RunOnUiThread(() =>
+            Activity?.RunOnUiThread(() =>
             {
             });
         }

@@ -51,8 +51,8 @@ namespace IxroRia.Leaderboards
             holder.Rank.Text = (position + 1).ToString();
             if (!mStreak)
             {
-                // Users without records keep whatever win-loss and score text the recycled row
-                // last showed.
+                // Users without records get blank win-loss and score text, so a recycled row
+                // does not keep the previous user's.
                 if (mUserList[position].records?.Count > 0 &&
                     mUserList[position].records != null &&
                     mUserList[position].records.Count > 0)
@@ -61,12 +61,15 @@ namespace IxroRia.Leaderboards
                     holder.Win_loss.Text = record?.correct + "-" + record?.incorrect;
                     holder.Score.Text = record?.net.ToString("0.00");
                 }
+                else
+                {
+                    holder.Win_loss.Text = holder.Score.Text = string.Empty;
+                }
             }
             else
             {
-                // streak.Count is read before the null check, so a null streak throws here; the
-                // later checks do not guard it.
-                if (mUserList[position].streak.Count > 0 &&
+                // A null or empty streak gets blank text, like a user without records.
+                if (mUserList[position].streak?.Count > 0 &&
                     mUserList[position].streak != null &&
                     mUserList[position].streak.Count > 0)
                 {
@@ -85,6 +88,10 @@ namespace IxroRia.Leaderboards
                         holder.Win_loss.SetTextColor(ColorHelper.GetColor(mActivity, Resource.Color.red));
                         holder.Score.SetTextColor(ColorHelper.GetColor(mActivity, Resource.Color.red));
                     }
+                }
+                else
+                {
+                    holder.Win_loss.Text = holder.Score.Text = string.Empty;
                 }
             }
 

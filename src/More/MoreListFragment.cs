@@ -78,19 +78,20 @@ namespace IxroRia.More
         /// <summary>
         /// Loads the privacy policy feed and opens its first item in the article detail screen.
         /// </summary>
-        void GetPrivacyPolicy()
+        async void GetPrivacyPolicy()
         {
             string url = Utils.ServerUrl("https://policy.example/app-privacy-policy.json");
 
-            // .Result blocks the UI thread until the request finishes; Task.Run keeps the awaits
-            // off the UI context so the wait cannot deadlock on it.
-            var result = Task.Run(() =>
+            // The request runs on the thread pool and is awaited, so the UI thread is not blocked
+            // while it runs.
+            var result = await Task.Run(() =>
             {
                 return GetFeedItem(url);
-            }).Result;
+            });
 
-            // An empty or missing policy leaves the user on this screen with no message.
-            if (result == null || result.Count == 0)
+            // An empty or missing policy leaves the user on this screen with no message; a screen
+            // left while the request ran opens nothing.
+            if (result == null || result.Count == 0 || Activity == null)
             {
                 return;
             }

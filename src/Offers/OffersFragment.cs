@@ -38,8 +38,8 @@ namespace IxroRia.Offers
         SportsBettingRootObject mSportsBettingRootObject = new SportsBettingRootObject();
         private ViewPager mViewPager;
         /// <summary>
-        /// Index into stateOffers used for the first load; it stays 0 unless set elsewhere, so the
-        /// first state in the response is shown first.
+        /// Index into stateOffers used for the first load: the saved state's entry, or 0 (the
+        /// first state in the response) when the response lacks it.
         /// </summary>
         int mCurrentState;
         int mTotalOffers = 7;
@@ -96,20 +96,21 @@ namespace IxroRia.Offers
                 });
             }
 
-            // Shows the saved state name, which may differ from mCurrentState's entry until the
-            // user picks a state in the dialog.
+            // Shows the saved state name; the first load shows that state's offers when the
+            // response has it.
             mStateText.SetText(_settingsManager.Read<string>("STATE"));
 
-            // These handlers are added on every resume and never removed, so after several resumes
-            // one tap opens the dialog once per resume.
-            mStateText.Click += delegate (object sender, System.EventArgs args)
-            {
-                ShowStateSelectDialog();
-            };
-            mLocationIcon.Click += delegate (object sender, System.EventArgs args)
-            {
-                ShowStateSelectDialog();
-            };
+            // OnResume runs on every return to this fragment, so the handlers are removed before
+            // being added; one tap opens the dialog once.
+            mStateText.Click -= OnStateSelectClick;
+            mStateText.Click += OnStateSelectClick;
+            mLocationIcon.Click -= OnStateSelectClick;
+            mLocationIcon.Click += OnStateSelectClick;
+        }
+
+        void OnStateSelectClick(object sender, System.EventArgs args)
+        {
+            ShowStateSelectDialog();
         }
 
         /// <summary>
@@ -124,6 +125,7 @@ namespace IxroRia.Offers
             // An index past the end of the list, e.g. index 5 with 3 states, shows a toast instead
             // of throwing.
             if (mSportsBettingRootObject == null ||
+                mSportsBettingRootObject.stateOffers == null ||
                 mSportsBettingRootObject.stateOffers.Count <= index)
             {
                 mProgressBar.SetVisibility(ViewStates.Gone);
@@ -188,6 +190,7 @@ namespace IxroRia.Offers
                         // A body that is not the expected JSON throws here and ends in the catch
                         // block, which hides the spinner and logs to Crashlytics.
                         mSportsBettingRootObject = JsonConvert.DeserializeObject<SportsBettingRootObject>(result, DefaultSerializerSettings);
+                        mCurrentState = Math.Max(0, mSportsBettingRootObject?.stateOffers?.FindIndex(o => o.state == _settingsManager.Read<string>("STATE")) ?? 0);
 
                         Activity.RunOnUiThread(() =>
                         {

@@ -1,6 +1,7 @@
 using Android.App;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.ViewPager.Widget;
+using Google.Android.Material.BottomNavigation;
 using StubServer;
 using Xunit;
 
@@ -21,14 +22,14 @@ namespace IxroRia.Tests
         int Rows(string list) => Host.Run(() => ((RecyclerView)Phone.FindView(list)).ChildCount);
 
         [Fact]
-        public void OffersShowFirstStateCardsSavedStateAndStateSheet()
+        public void OffersShowSavedStateCardsAndStateSheet()
         {
             Open("navigation_offers");
             Assert.Equal("pa", Text("state_text"));
-            Assert.Contains("offer_img AppCompatImageView [https://media.example/offers/nj-1.png]", Phone.Screen());
-            Assert.Equal("Bet $10, get $100 in free bets", Text("offer_title"));
-            Assert.Equal("• New customers only\n• Free bets paid within 72 hours\n• 21+\n", Text("offer_content"));
-            Assert.Equal(2, Host.Run(() => ((ViewPager)Phone.FindView("base_viewPager")).Adapter.Count));
+            Assert.Contains("offer_img AppCompatImageView [https://media.example/offers/pa-1.png]", Phone.Screen());
+            Assert.Equal("$250 deposit match", Text("offer_title"));
+            Assert.Equal("• 100% match\n• Playthrough 5x\n", Text("offer_content"));
+            Assert.Equal(1, Host.Run(() => ((ViewPager)Phone.FindView("base_viewPager")).Adapter.Count));
             Phone.Tap("location_icon");
             Assert.Contains("[bottom sheet]\n  state_root_layout LinearLayout\n    TextView \"nj\"\n    TextView \"pa\"\n    TextView \"in\"\n    TextView \"co\"", Phone.Screen());
             Phone.Tap("in");
@@ -46,6 +47,7 @@ namespace IxroRia.Tests
             Open("navigation_more");
             Phone.Tap("settings_link");
             Assert.Equal("Weekly Pick'em Challenge", Text("promotion_title", 0));
+            Assert.Equal(2, Rows("contest_feed_layout"));
             Assert.Contains("promotion_image AppCompatImageView [https://media.example/contests/ladder.png]", Phone.Screen());
             Assert.Equal(3, Rows("articles_layout"));
             Assert.Contains("Free pick Friday", Phone.Log());
@@ -104,6 +106,21 @@ namespace IxroRia.Tests
             var screen = Phone.Screen();
             Assert.StartsWith("== TabActivity ==", screen);
             Assert.DoesNotContain("crash:", screen);
+        }
+
+        // Offers, then Home, left in the same moment they open, before their downloads answer.
+        [Fact]
+        public void LeavingOffersOrHomeBeforeTheirDownloadsCrashesNothing()
+        {
+            Open("navigation_games");
+            var nav = (BottomNavigationView)Phone.FindView("nav_view");
+            Host.Run(() => { nav.SelectedItemId = Resource.Id.navigation_offers; nav.SelectedItemId = Resource.Id.navigation_more; });
+            Host.WaitIdle();
+            Host.Run(() => { Phone.FindView("settings_link").PerformClick(); Host.Top.OnBackPressed(); });
+            Host.WaitIdle();
+            var screen = Phone.Screen();
+            Assert.DoesNotContain("crash:", screen);
+            Assert.Contains("privacy_policy_link", screen);
         }
 
         [Fact]

@@ -58,8 +58,8 @@ namespace IxroRia.Classes.UI.Leaderboards
 
             if (!this.mStreak)
             {
-                // Records may be null or empty; in that case the previous row's record and score
-                // stay in the recycled holder.
+                // Records may be null or empty; such a user's record and score are blank, so a
+                // recycled holder does not keep the previous row's.
                 if (this.mUserList[position].records?.Count > 0 &&
                     this.mUserList[position].records != null &&
                     this.mUserList[position].records.Count > 0)
@@ -71,11 +71,15 @@ namespace IxroRia.Classes.UI.Leaderboards
                     // Net is fixed to two decimals, so 3.456 shows as "3.46".
                     vh.Score.Text = record?.net.ToString("0.00");
                 }
+                else
+                {
+                    vh.Win_loss.Text = vh.Score.Text = string.Empty;
+                }
             }
             else
             {
-                // Same guard for streaks; a user without a streak keeps whatever text and color
-                // the recycled holder last had.
+                // Same guard for streaks; a user without a streak gets blank text, so the recycled
+                // holder's last count and net (and their color) do not show.
                 if (this.mUserList[position].streak?.Count > 0 &&
                    this.mUserList[position].streak != null &&
                    this.mUserList[position].streak.Count > 0)
@@ -97,6 +101,10 @@ namespace IxroRia.Classes.UI.Leaderboards
 
                         vh.Score.SetTextColor(ColorHelper.GetColor(this.mActivity, Resource.Color.header_item_light_color));
                     }
+                }
+                else
+                {
+                    vh.Win_loss.Text = vh.Score.Text = string.Empty;
                 }
             }
 

@@ -82,21 +82,21 @@ namespace IxroRia.Classes.UI.More
                 };
         }
 
-        private void GetPrivacyPolicy()
+        private async void GetPrivacyPolicy()
         {
             var url = Utils.ServerUrl("https://www.policy.example/app-privacy-policy.json");
             var articleItemsList = new System.Collections.Generic.List<EBFeedItem>();
 
-            // Blocks the calling thread, which is the UI thread inside the click handler, until
-            // the download and parse finish; Task.Run keeps the awaits off the UI context so
-            // Result does not deadlock.
-            articleItemsList = Task.Run(() => this.GetFeedItem(url)).Result;
+            // The download and parse run on the thread pool and the UI thread waits for them
+            // without blocking; the rest resumes on the UI thread.
+            articleItemsList = await Task.Run(() => this.GetFeedItem(url));
 
             // A failed request yields an empty list and a body of "null" deserializes to null;
-            // both count as zero and the tap does nothing.
+            // both count as zero and the tap does nothing, as it does once the screen has been
+            // left while the download ran.
             var kount = articleItemsList?.Count ?? 0;
 
-            if (kount == 0)
+            if (kount == 0 || this.Activity == null)
             {
                 return;
             }

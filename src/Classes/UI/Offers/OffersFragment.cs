@@ -39,8 +39,8 @@ namespace IxroRia.Classes.UI.Offers
         private SportsBettingRootObject mSportsBettingRootObject = new SportsBettingRootObject();
         
         /// <summary>
-        /// Index into stateOffers, not a state name; it stays 0 here, so the first load always
-        /// shows the first state in the list.
+        /// Index into stateOffers, not a state name: the saved state's entry for the first load,
+        /// or 0 (the first state in the list) when the list lacks it.
         /// </summary>
         private int mCurrentState;
         
@@ -107,8 +107,8 @@ namespace IxroRia.Classes.UI.Offers
             mViewPager.Adapter = null;
             mViewPager.Invalidate();
             // An index at or beyond the list length, including any index on an empty list, gives a
-            // toast instead of a crash. A null stateOffers with a non-null root still throws here.
-            if (mSportsBettingRootObject == null || mSportsBettingRootObject.stateOffers.Count <= index) {
+            // toast instead of a crash, as does a missing stateOffers list.
+            if (mSportsBettingRootObject == null || mSportsBettingRootObject.stateOffers == null || mSportsBettingRootObject.stateOffers.Count <= index) {
                 mProgressBar.SetVisibility(ViewStates.Gone);
                 Toast.MakeText(Activity, "state not available", ToastLength.Short).Show();
                 return;
@@ -166,13 +166,16 @@ namespace IxroRia.Classes.UI.Offers
                         // A body that parses to JSON null leaves this field null, which
                         // setupOffers then reports as "state not available".
                         mSportsBettingRootObject = JsonConvert.DeserializeObject<SportsBettingRootObject>(result, DefaultSerializerSettings);
-                        Activity.RunOnUiThread(() => {
+                        mCurrentState = Math.Max(0, mSportsBettingRootObject?.stateOffers?.FindIndex(o => o.state == _settingsManager.Read<string>("STATE")) ?? 0);
+                        // Activity is null once the fragment has been left while the request ran;
+                        // there is then nothing to show.
+                        Activity?.RunOnUiThread(() => {
                             setupOffers(mCurrentState);
                             mProgressBar.SetVisibility(ViewStates.Gone);
                         });
                         return true;
                     } else {
-                        Activity.RunOnUiThread(() =>
+                        Activity?.RunOnUiThread(() =>
                         {
                             mProgressBar.SetVisibility(ViewStates.Gone);
                         });
@@ -181,7 +184,7 @@ namespace IxroRia.Classes.UI.Offers
                 }
                 catch (Exception e)
                 {
-                    Activity.RunOnUiThread(() =>
+                    Activity?.RunOnUiThread(() =>
                     {
                         mProgressBar.SetVisibility(ViewStates.Gone);
                     });
