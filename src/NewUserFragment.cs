@@ -44,7 +44,7 @@ namespace IxroRia
             var password_et = view.FindViewById<EditText>(Resource.Id.password_input);
 
             view.FindViewById(Resource.Id.back_button).Click += (c, e) => {
-                ((Android.App.Activity)Activity).OnBackPressed();
+                Activity.OnBackPressed();
             };
 
             view.FindViewById(Resource.Id.create_user_button).Click += async delegate {
@@ -64,7 +64,7 @@ namespace IxroRia
                 }
 
                 // Logs the response object, not the body read above.
-                Log.Debug(this.Class.SimpleName, "Registered: " + ((object)task.Result)?.ToString());
+                Log.Debug(this.Class.SimpleName, "Registered: " + task.Result?.ToString());
 
                 if (success)
                 {
@@ -72,7 +72,7 @@ namespace IxroRia
                     _settingsManager.Write("SHOW_TUTORIAL", true);
                     var intent = new Intent(Activity, typeof(TabActivity));
                     StartActivity(intent);
-                    ((Android.App.Activity)Activity).OverridePendingTransition(Resource.Animation.activity_open_rotate, Resource.Animation.activity_close_translate);
+                    Activity.OverridePendingTransition(Resource.Animation.activity_open_rotate, Resource.Animation.activity_close_translate);
                 }
                 else
                 {

@@ -126,17 +126,17 @@ namespace IxroRia
 
             Task.Run(() => GetResolvedBets());
 
-            ((AuditApp.Common.AuditBase)AuditApp.Android.AndroidPlaystoreAudit.Instance).TimeUntilPrompt = new TimeSpan(4, 0, 0, 0);
-            ((AuditApp.Common.AuditBase)AuditApp.Android.AndroidPlaystoreAudit.Instance).UsesUntilPrompt = 4;
-            ((AuditApp.Common.AuditBase)AuditApp.Android.AndroidPlaystoreAudit.Instance).RemindLaterTimeToWait = new TimeSpan(4, 0, 0, 0);
+            AuditApp.Android.AndroidPlaystoreAudit.Instance.TimeUntilPrompt = new TimeSpan(4, 0, 0, 0);
+            AuditApp.Android.AndroidPlaystoreAudit.Instance.UsesUntilPrompt = 4;
+            AuditApp.Android.AndroidPlaystoreAudit.Instance.RemindLaterTimeToWait = new TimeSpan(4, 0, 0, 0);
 
             // Customize button text and prompt text
-            ((AuditApp.Common.AuditBase)AuditApp.Android.AndroidPlaystoreAudit.Instance).PromptTitle = "If you enjoy using SharpSide would you mind taking 30 seconds to rate it?";
-            ((AuditApp.Common.AuditBase)AuditApp.Android.AndroidPlaystoreAudit.Instance).RemindLaterButtonText = "Remind me Later";
-            ((AuditApp.Common.AuditBase)AuditApp.Android.AndroidPlaystoreAudit.Instance).DontRemindButtonText = "No Thanks";
-            ((AuditApp.Common.PlaystoreAuditBase)AuditApp.Android.AndroidPlaystoreAudit.Instance).ReviewAppStoreButtonText = "Rate SharpSide";
+            AuditApp.Android.AndroidPlaystoreAudit.Instance.PromptTitle = "If you enjoy using SharpSide would you mind taking 30 seconds to rate it?";
+            AuditApp.Android.AndroidPlaystoreAudit.Instance.RemindLaterButtonText = "Remind me Later";
+            AuditApp.Android.AndroidPlaystoreAudit.Instance.DontRemindButtonText = "No Thanks";
+            AuditApp.Android.AndroidPlaystoreAudit.Instance.ReviewAppStoreButtonText = "Rate SharpSide";
 
-            ((AuditApp.Common.AuditBase)AuditApp.Android.AndroidPlaystoreAudit.Instance).AppStoreNotFound += (sender, e) =>
+            AuditApp.Android.AndroidPlaystoreAudit.Instance.AppStoreNotFound += (sender, e) =>
             {
                 Android.Widget.Toast.MakeText(this, "Cannot find appstore", Android.Widget.ToastLength.Long).Show();
             };

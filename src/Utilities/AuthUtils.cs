@@ -108,7 +108,7 @@ namespace IxroRia.Utilities
                 password_repeat = password_text,
                 groups =
                 {
-                    add = (string) "1"
+                    add = "1"
                 }
             };
         

@@ -73,7 +73,7 @@ namespace IxroRia.Classes.BetBreakdown
             .Load(Utils.getProfileImageUrl(adviceList[position].user.id))
             .Placeholder(Utils.setCircularImage(Resource.Drawable.person_placeholder))
             .Transform(new CircleTransformation(0, "000000"))
-            .Into(vh.avatarImage as ImageView);
+            .Into(vh.avatarImage);
             // Listeners are rebuilt on every bind because holders are recycled. Each one must
             // point at the entry now at this position.
             vh.flagIcon.SetOnClickListener(new OnClickFlag(this, adviceList[position], this.activity));
@@ -129,11 +129,11 @@ namespace IxroRia.Classes.BetBreakdown
                     dialog.Dismiss();
                 });
 
-                builder.SetPositiveButton("Yes", (EventHandler<DialogClickEventArgs>)((sender, args) =>
+                builder.SetPositiveButton("Yes", (sender, args) =>
                 {
                     dialog.Dismiss();
                     this.confirmFlag();
-                }));
+                });
 
                 dialog = builder.Create();
                 dialog.Show();

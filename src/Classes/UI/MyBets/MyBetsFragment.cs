@@ -142,8 +142,7 @@ namespace IxroRia.Classes.UI.MyBets
                 int i = 1;
                 foreach (var sport in DataManager.Manager.Sports)
                 {
-                    var thisSport = (Sport)sport;
-                    menu.Menu.Add(0, 0, i, thisSport.Name);
+                    menu.Menu.Add(0, 0, i, sport.Name);
                     i++;
                 }
                 menu.MenuItemClick += SportClickEvent;
