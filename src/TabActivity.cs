@@ -30,7 +30,7 @@ namespace IxroRia
         private Android.Widget.PopupWindow mPopupWindow;
         void CreateNotificationChannel()
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt < 26)
+            if (Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.O)
             {
                 // Notification channels are new in API 26 (and not a part of the
                 // support library). There is no need to create a notification 
@@ -566,7 +566,7 @@ namespace IxroRia
         void setPopUpWindow(JallaTra.Core.Models.EBGame thisGame, JallaTra.Core.Models.EBCard thisBet, JallaTra.Core.Models.EBMarket lockBetMarket, JallaTra.Core.Models.EBUserPick lockBetPick, string record, string record_text, bool hasLockBet, long lockWins)
         {
             View inflatedPopUp = LayoutInflater.Inflate(Resource.Layout.pop_up_tab_record, null);
-            mPopupWindow = new Android.Widget.PopupWindow(inflatedPopUp, -1, -1, true);
+            mPopupWindow = new Android.Widget.PopupWindow(inflatedPopUp, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent, true);
 
             TextView gameSport = inflatedPopUp.FindViewById<TextView>(Resource.Id.popup_sport);
             TextView betDate = inflatedPopUp.FindViewById<TextView>(Resource.Id.popup_time);

@@ -194,7 +194,7 @@ namespace IxroRia.BetBreakdown
             {
              
 
-                if (direction == 4)
+                if (direction == ItemTouchHelper.Left)
                 {
                     EBError result = await Task.Run(() => Utils.CreatePick(firstBet, card, game));
                     if (result == null)
@@ -222,7 +222,7 @@ namespace IxroRia.BetBreakdown
                     }
                 }
 
-                if (direction == 8)
+                if (direction == ItemTouchHelper.Right)
                 {
                     EBError result = await Task.Run(() => Utils.CreatePick(secondBet, card, game));
                     if (result == null)
@@ -372,7 +372,7 @@ namespace IxroRia.BetBreakdown
             AdviceDetailFragment fragment = new AdviceDetailFragment(myBet.thisGame, this.adviceData.data[position], myBet);
             Activity.SupportFragmentManager
            .BeginTransaction()
-           .SetTransition(17760261)
+           .SetTransition(Android.Resource.Transition.SlideBottom)
            .Replace(Resource.Id.game_detail_frame_layout, fragment)
            .AddToBackStack(null)
            .Commit();

@@ -409,9 +409,9 @@ namespace IxroRia.Classes.UI.Games
             {
                 if (Utils.isUserLoggedin())
                 {
-                    // The swipe direction picks the side: 8 places firstBet and 4 places
+                    // The swipe direction picks the side: Right places firstBet and Left places
                     // secondBet. Any other value places nothing.
-                    if (direction == 8)
+                    if (direction == ItemTouchHelper.Right)
                     {
                         var task = Task.Run(async () => { return await Utils.CreatePick(firstBet, mCard, mGame); });
 
@@ -434,7 +434,7 @@ namespace IxroRia.Classes.UI.Games
                         }
                     }
 
-                    if (direction == 4)
+                    if (direction == ItemTouchHelper.Left)
                     {
                         var task = Task.Run(async () => { return await Utils.CreatePick(secondBet, mCard, mGame); });
                         var status = await task;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using AndroidX.Fragment.App;
+using AndroidX.ViewPager.Widget;
 using JallaTra.Core.Models;
 using Fragment = Android.App.Fragment;
 
@@ -23,10 +24,10 @@ namespace IxroRia.Classes.UI.Offers
         
         public override int GetItemPosition(Java.Lang.Object @object)
         {
-            // -2 is POSITION_NONE, so every page fragment is dropped and rebuilt on
+            // PositionNone drops and rebuilds every page fragment on
             // NotifyDataSetChanged; a new offer list for another state therefore replaces the
             // pages already on screen.
-            return -2; //POSITION_NONE;
+            return PagerAdapter.PositionNone;
         }
         
         public override int Count {
