@@ -124,8 +124,7 @@ namespace IxroRia
                     System.Console.WriteLine(Class.SimpleName + " child fragment: " + fragment.Class.SimpleName);
                     if (fragment is GameDetailFragment)
                     {
-                        var tFrag = fragment as GameDetailFragment;
-                        gameDetailFragment = tFrag;
+                        gameDetailFragment = fragment as GameDetailFragment;
                     }
                 }
             }

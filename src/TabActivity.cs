@@ -91,9 +91,6 @@ namespace IxroRia
                 CheckLocationPermission();
             }
 
-            var obreRaUser = DataManager.Manager.obreRaUser;
-
-
             await Login();
 
             // Set our view from the "main" layout resource
@@ -162,15 +159,11 @@ namespace IxroRia
         {
             string username = this.SettingsManager.Read<string>("USERNAME");
             string password = this.SettingsManager.Read<string>("PASSWORD");
-            Task<JallaTra.Core.Models.EBTokenObject> task = Task.Run(() => IxroRia.Utilities.Utils.getObreRaToken());
-            DataManager.Manager.obreRaUser = await task;
+            DataManager.Manager.obreRaUser = await Task.Run(() => IxroRia.Utilities.Utils.getObreRaToken());
 
             if (username != null && password != null)
             {
-                if (username != null && password != null)
-                {
-                    bool result = await System.Threading.Tasks.Task.Run(() => _authUtils.login(username, password));
-                }
+                await Task.Run(() => _authUtils.login(username, password));
             }
 
             if (DataManager.Manager.obreRaUser != null)
@@ -411,13 +404,12 @@ namespace IxroRia
 
             if (mObreRaUser.status != 200)
             {
-                Task<JallaTra.Core.Models.EBTokenObject> task = Task.Run(() => getObreRaToken());
-                DataManager.Manager.obreRaUser = task.Result;
+                DataManager.Manager.obreRaUser = Task.Run(() => getObreRaToken()).Result;
                 string username = this.SettingsManager.Read<string>("USERNAME");
                 string password = this.SettingsManager.Read<string>("PASSWORD");
                 if (username != null && password != null)
                 {
-                    bool result = System.Threading.Tasks.Task.Run(() => login(username, password)).Result;
+                    Task.Run(() => login(username, password)).Wait();
                 }
                 mObreRaUser = Task.Run(() => DataManager.Manager.getUser(user_id)).Result;
             }
@@ -470,13 +462,12 @@ namespace IxroRia
                 JallaTra.Core.Models.EBBetData resolvedData = DataManager.Manager.getAllResolvedBets(DataManager.Manager.obreRaUser.data.user.id);
                 if (resolvedData.status != 200)
                 {
-                    Task<JallaTra.Core.Models.EBTokenObject> task = Task.Run(() => IxroRia.Utilities.Utils.getObreRaToken());
-                    DataManager.Manager.obreRaUser = task.Result;
+                    DataManager.Manager.obreRaUser = Task.Run(() => IxroRia.Utilities.Utils.getObreRaToken()).Result;
                     string username = this.SettingsManager.Read<string>("USERNAME");
                     string password = this.SettingsManager.Read<string>("PASSWORD");
                     if (username != null && password != null)
                     {
-                        bool result = System.Threading.Tasks.Task.Run(() => _authUtils.login(username, password)).Result;
+                        Task.Run(() => _authUtils.login(username, password)).Wait();
                     }
                     resolvedData = DataManager.Manager.getAllResolvedBets(DataManager.Manager.obreRaUser.data.user.id);
                 }

@@ -72,8 +72,7 @@ namespace IxroRia
 			{
 				DataManager.Manager.obreRaUser = null;
 				// The new token is awaited off the UI thread before returning to the main screen.
-				Task<EBTokenObject> getTokenTask = Task.Run(() => Utilities.Utils.getObreRaToken());
-				DataManager.Manager.obreRaUser = await getTokenTask;
+				DataManager.Manager.obreRaUser = await Task.Run(() => Utilities.Utils.getObreRaToken());
 				StartActivity(new Intent(this, typeof(MainActivity)));
 			};
 
@@ -101,17 +100,14 @@ namespace IxroRia
 				{
 					// Each Result call below waits on this pool thread, not the UI thread; the views
 					// are filled on the UI thread.
-					Task<EBUserRoot> laundry = Task.Run(() => DataManager.Manager.getUser(mUser.id));
-
-					EBUserRoot thisUserObject = laundry.Result;
+					EBUserRoot thisUserObject = Task.Run(() => DataManager.Manager.getUser(mUser.id)).Result;
 
 					// Any non-200 status is taken as an expired session: a fresh token is fetched,
 					// stored credentials are used to log in again, and the user is requested once
 					// more.
 					if (thisUserObject.status != 200)
 					{
-						Task<EBTokenObject> getTokenTask = Task.Run(() => Utilities.Utils.getObreRaToken());
-						DataManager.Manager.obreRaUser = getTokenTask.Result;
+						DataManager.Manager.obreRaUser = Task.Run(() => Utilities.Utils.getObreRaToken()).Result;
 
 						string username = _settingsManager.Read<String>("USERNAME");
 						string password = _settingsManager.Read<String>("PASSWORD");
@@ -119,12 +115,10 @@ namespace IxroRia
 						// The login result is not checked; the second request decides what is shown.
 						if (username != null && password != null)
 						{
-							Task<bool> loginTask = Task.Run(() => _authUtils.login(username, password));
-							bool login = loginTask.Result;
+							Task.Run(() => _authUtils.login(username, password)).Wait();
 						}
 
-						laundry = Task.Run(() => DataManager.Manager.getUser(mUser.id));
-						thisUserObject = laundry.Result;
+						thisUserObject = Task.Run(() => DataManager.Manager.getUser(mUser.id)).Result;
 					}
 
 					EBRecord record = null;

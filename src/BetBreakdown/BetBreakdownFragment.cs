@@ -144,12 +144,10 @@ namespace IxroRia.BetBreakdown
              });
 
 
-            var _GetAdviceTask = Task.Run(() => DataManager.Manager.getAdvice(myBet.thisBet.id));
-            this.adviceData = _GetAdviceTask.Result;
+            this.adviceData = Task.Run(() => DataManager.Manager.getAdvice(myBet.thisBet.id)).Result;
             if (this.adviceData.status != 200)
             {
-                var _GetTokenTask = Task.Run(() => Utils.getObreRaToken());
-                DataManager.Manager.obreRaUser = _GetTokenTask.Result;
+                DataManager.Manager.obreRaUser = Task.Run(() => Utils.getObreRaToken()).Result;
 
 
                 var username = _settingsManager.Read<string>("USERNAME");
@@ -158,13 +156,11 @@ namespace IxroRia.BetBreakdown
                 if (username != null && password != null)
                 {
 
-                    var _LoginTask = Task.Run(() => _authUtils.login(username, password)).Result;
+                    Task.Run(() => _authUtils.login(username, password)).Wait();
                    
                 }
 
-                _GetAdviceTask = Task.Run(() => DataManager.Manager.getAdvice(myBet.thisBet.id));
-
-                this.adviceData = _GetAdviceTask.Result;
+                this.adviceData = Task.Run(() => DataManager.Manager.getAdvice(myBet.thisBet.id)).Result;
 
                
             }
@@ -398,7 +394,7 @@ namespace IxroRia.BetBreakdown
             DateTime gametime;
             DateTime.TryParse(thisGame.date, out gametime);
 
-            mGameTimeInfo.Text = gametime.ToLocalTime().ToString("ddd M/d h:mm tt"); ;
+            mGameTimeInfo.Text = gametime.ToLocalTime().ToString("ddd M/d h:mm tt");
         }
 
     }

@@ -126,15 +126,13 @@ namespace IxroRia.BetBreakdown
 
                     Console.WriteLine("result = " + result);
 
-                    EBError error = JsonConvert.DeserializeObject<EBError>(result, DefaultSerializerSettings); ;
+                    EBError error = JsonConvert.DeserializeObject<EBError>(result, DefaultSerializerSettings);
 
                     if (error.status != 200)
                     {
                         if (error.status == 401)
                         {
-                            var _GetTokenTask = Task.Run(() => Utils.getObreRaToken());
-
-                            DataManager.Manager.obreRaUser = await _GetTokenTask;
+                            DataManager.Manager.obreRaUser = await Task.Run(() => Utils.getObreRaToken());
 
 
                             var username = this.SettingsManager.Read<string>("USERNAME");
@@ -143,9 +141,7 @@ namespace IxroRia.BetBreakdown
                             if (username != null && password != null)
                             {
 
-                                var _LoginTask = Task.Run(() => _authUtils.login(username, password));
-
-                                var isAuthenticated = await _LoginTask;
+                                var isAuthenticated = await Task.Run(() => _authUtils.login(username, password));
                                 if (isAuthenticated)
                                 {
                                     postAdvice();

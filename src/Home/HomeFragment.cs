@@ -64,8 +64,7 @@ namespace IxroRia.Home
         void getContests()
         {
             string url = Utils.ServerUrl("https://s3.amazonaws.com/example-bucket/mobile-contest-index.json");
-            List<EBFeedItem> feedItemsList = new List<EBFeedItem>();
-            feedItemsList =  GetFeedItems(url).Result;
+            List<EBFeedItem> feedItemsList = GetFeedItems(url).Result;
             // The list is bound only when items arrived; an empty or failed download leaves the
             // list unchanged.
             if (feedItemsList != null && feedItemsList.Count > 0)
@@ -113,8 +112,7 @@ namespace IxroRia.Home
 
         public async void getArticles()
         {
-            var task = Task.Run(() => { getArticlesAsync(); });
-            await task;
+            await Task.Run(() => { getArticlesAsync(); });
         }
 
         void getArticlesAsync()
@@ -146,8 +144,7 @@ namespace IxroRia.Home
 
         public async void getPromoArticles()
         {
-            var task = Task.Run(() => { getPromoArticlesAsync(); });
-            await task;
+            await Task.Run(() => { getPromoArticlesAsync(); });
         }
 
         void getPromoArticlesAsync()

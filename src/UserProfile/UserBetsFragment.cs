@@ -141,8 +141,7 @@ namespace IxroRia.UserProfile
                 var unresolved = DataManager.Manager.getUnresolvedBets(mUser.id);
                 if (unresolved.status != 200)
                 {
-                    var token = Task.Run(Utils.getObreRaToken);
-                    DataManager.Manager.obreRaUser = token.Result;
+                    DataManager.Manager.obreRaUser = Task.Run(Utils.getObreRaToken).Result;
                     var username = _settingsManager.Read<string>("USERNAME");
                     var password = _settingsManager.Read<string>("PASSWORD");
                     if (username != null && password != null)
@@ -295,10 +294,9 @@ namespace IxroRia.UserProfile
                     // retried once. The retried result is returned whatever its status.
                     if (eveBetData.status != 200)
                     {
-                        var token = Task.Run(Utils.getObreRaToken);
                         // .Result blocks the calling thread until the token task finishes; the
                         // callers run this method off the UI thread.
-                        DataManager.Manager.obreRaUser = token.Result;
+                        DataManager.Manager.obreRaUser = Task.Run(Utils.getObreRaToken).Result;
                         var username = _settingsManager.Read<string>("USERNAME");
                         var password = _settingsManager.Read<string>("PASSWORD");
                         if (username != null && password != null)

@@ -64,8 +64,7 @@ namespace IxroRia.Classes.BetBreakdown {
             mBetRecyclerView.SetAdapter(mGameDetailAdapter);
             EBTouchHelper.EBTouchHelper swipeController = new EBTouchHelper.EBTouchHelper(this.Activity, DataManager.Manager.PreferredSport);
             swipeController.swipeCallback = this;
-            ItemTouchHelper.Callback itemTouchHelper = swipeController;
-            new ItemTouchHelper(itemTouchHelper).AttachToRecyclerView(mBetRecyclerView);
+            new ItemTouchHelper(swipeController).AttachToRecyclerView(mBetRecyclerView);
 
             mAdviceRecyclerView = view.FindViewById<RecyclerView>(Resource.Id.advice_recycler_view);
             mAdviceLayoutManager = new LinearLayoutManager(this.Activity);

@@ -264,20 +264,16 @@ namespace IxroRia.Classes.UI.Games
             // exist, and one retry of the same path. There is no null check before reading status.
             if (myData.status != 200)
             {
-                var tokenTask = Task.Run(() => { return main.getObreRaToken(); });
-                DataManager.Manager.obreRaUser = tokenTask.Result;
+                DataManager.Manager.obreRaUser = Task.Run(() => { return main.getObreRaToken(); }).Result;
                 var username = _settingsManager.Read<string>("USERNAME");
                 var password = _settingsManager.Read<string>("PASSWORD");
                 if (username != null && password != null)
                 {
-                    var loginTask = Task.Run(() => { return main.login(username, password); });
-
-                    var loggedin = loginTask.Result;
+                    Task.Run(() => { return main.login(username, password); }).Wait();
                 }
 
-                task = Task.Run(() => { return DataManager.Manager.getBets(
-                    $"games/{mGame.sport.ToLower()}/{mGame.xid}"); });
-                myData = task.Result;
+                myData = Task.Run(() => { return DataManager.Manager.getBets(
+                    $"games/{mGame.sport.ToLower()}/{mGame.xid}"); }).Result;
             }
 
             // View and adapter work must run on the UI thread. Activity is null when the fragment
@@ -413,9 +409,7 @@ namespace IxroRia.Classes.UI.Games
                     // secondBet. Any other value places nothing.
                     if (direction == ItemTouchHelper.Right)
                     {
-                        var task = Task.Run(async () => { return await Utils.CreatePick(firstBet, mCard, mGame); });
-
-                        var status = await task;
+                        var status = await Task.Run(async () => { return await Utils.CreatePick(firstBet, mCard, mGame); });
                         // A null status or a 200 only rebinds the row. A returned market means the
                         // line moved, and the user is offered that market instead.
                         if (status == null)
@@ -436,8 +430,7 @@ namespace IxroRia.Classes.UI.Games
 
                     if (direction == ItemTouchHelper.Left)
                     {
-                        var task = Task.Run(async () => { return await Utils.CreatePick(secondBet, mCard, mGame); });
-                        var status = await task;
+                        var status = await Task.Run(async () => { return await Utils.CreatePick(secondBet, mCard, mGame); });
 
                         if (status == null)
                             mAdapter?.NotifyItemChanged(pos);

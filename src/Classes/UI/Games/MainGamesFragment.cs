@@ -313,8 +313,7 @@ namespace IxroRia.Classes.UI.Games
             var password = SettingsManager.Read<string>("PASSWORD");
 
             //update bets...
-            var updateBetsTask = Task.Run(() => DataManager.Manager.updateUnresolvedBets());
-            var bb = updateBetsTask.Result;
+            Task.Run(() => DataManager.Manager.updateUnresolvedBets()).Wait();
             //...get bets.
             var betTask = Task.Run(() => DataManager.Manager.getBets($"sports/{sport.Hashtag.ToLower()}/games", date.ToString("yyyy-MM-dd")));
             if (sport.Id == 2) getPitchers();
@@ -324,12 +323,10 @@ namespace IxroRia.Classes.UI.Games
             // once. It does not retry a second time.
             if (mBetData.status != 200L)
             {
-                var tokenTask = Task.Run(() => Utils.getObreRaToken());
-                DataManager.Manager.obreRaUser = tokenTask.Result;
+                DataManager.Manager.obreRaUser = Task.Run(() => Utils.getObreRaToken()).Result;
                 if (username != null && password != null)
                 {
-                    var loginTask = Task.Run(() => _authUtils.login(username, password));
-                    var a = loginTask.Result;
+                    Task.Run(() => _authUtils.login(username, password)).Wait();
                 }
 
                 betTask = Task.Run(() => DataManager.Manager.getBets($"sports/{sport.Hashtag.ToLower()}/games", date.ToString("yyyy-MM-dd")));
@@ -459,8 +456,7 @@ namespace IxroRia.Classes.UI.Games
                     switch (direction)
                     {
                         case ItemTouchHelper.Right:
-                            var task1 = Task.Run(() => Utils.CreatePick(firstBet, mCard, mGame));
-                            var returnStatus = await task1;
+                            var returnStatus = await Task.Run(() => Utils.CreatePick(firstBet, mCard, mGame));
                             if (returnStatus != null)
                             {
                                 // A returned market means the line moved. In that case the user is
@@ -487,8 +483,7 @@ namespace IxroRia.Classes.UI.Games
 
                             break;
                         case ItemTouchHelper.Left:
-                            var task = Task.Run(() => Utils.CreatePick(secondBet, mCard, mGame));
-                            var errMsg = await task;
+                            var errMsg = await Task.Run(() => Utils.CreatePick(secondBet, mCard, mGame));
                             if (errMsg != null)
                             {
                                 if (errMsg.market != null)

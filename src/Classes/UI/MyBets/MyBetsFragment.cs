@@ -370,25 +370,22 @@ namespace IxroRia.Classes.UI.MyBets
                     else
                     {
                         // Blocks on .Result, so this path has to run on a worker thread.
-                        var tokenTask = Task.Run(async () =>
-                        {
-                            return await main.getObreRaToken();
-                        });
-                        var res = tokenTask.Result;
                         // The renewed user replaces the shared one before sign-in. The retry below
                         // reads the user id from whichever object is current at that point.
-                        DataManager.Manager.obreRaUser = res;
+                        DataManager.Manager.obreRaUser = Task.Run(async () =>
+                        {
+                            return await main.getObreRaToken();
+                        }).Result;
                         var username = SettingsManager.Read<string>("USERNAME");
                         var password = SettingsManager.Read<string>("PASSWORD");
                         // Sign-in is skipped when either credential is missing. The retry then
                         // runs with only the renewed token.
                         if (username != null && password != null)
                         {
-                            var loginTask = Task.Run(async () =>
+                            Task.Run(async () =>
                             {
                                 return await main.login(username, password);
-                            });
-                            var loginResult = loginTask.Result;
+                            }).Wait();
                         }
 
                         resolvedBets = DataManager.Manager.getResolvedBets(type, DataManager.Manager.obreRaUser.data.user.id, page, lockbets, all);
@@ -623,20 +620,18 @@ namespace IxroRia.Classes.UI.MyBets
                 }).Result;
                 if (myData == null || myData.status != 200)
                 {
-                    var tokenTask = Task.Run(async () =>
+                    DataManager.Manager.obreRaUser = Task.Run(async () =>
                     {
                         return await main.getObreRaToken();
-                    });                   
-                    DataManager.Manager.obreRaUser = tokenTask.Result;
+                    }).Result;
                     var username = SettingsManager.Read<string>("USERNAME");
                     var password = SettingsManager.Read<string>("PASSWORD");
                     if (username != null && password != null)
                     {
-                        var loginTask = Task.Run(async () =>
+                        Task.Run(async () =>
                         {
                             return await main.login(username, password);
-                        });
-                        var loginResult = loginTask.Result;
+                        }).Wait();
                     }
                     myData = Task.Run(() => 
                         {
@@ -686,21 +681,18 @@ namespace IxroRia.Classes.UI.MyBets
                     // The refreshed result is used whatever its status.
                     if (DataManager.Manager.myUnresolved.status != 200)
                     {
-                        var tokenTask = Task.Run(async () =>
+                        DataManager.Manager.obreRaUser = Task.Run(async () =>
                         {
                             return await main.getObreRaToken();
-                        });
-                        var res = tokenTask.Result;
-                        DataManager.Manager.obreRaUser = res;
+                        }).Result;
                         var username = SettingsManager.Read<string>("USERNAME");
                         var password = SettingsManager.Read<string>("PASSWORD");
                         if (username != null && password != null)
                         {
-                            var loginTask = Task.Run(async () =>
+                            Task.Run(async () =>
                             {
                                 return await main.login(username, password);
-                            });
-                            var loginResult = loginTask.Result;
+                            }).Wait();
                         }
                         DataManager.Manager.updateUnresolvedBets();
                     }
