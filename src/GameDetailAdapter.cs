@@ -128,9 +128,9 @@ namespace IxroRia
                     }
                 }
             }
-            catch (Exception me) {
+            catch (Exception e) {
 
-                EventLogger.Logger.logEvent(CrashInfo.Logging.GetStackTrace(me, this.Class.SimpleName));
+                EventLogger.Logger.logEvent(CrashInfo.Logging.GetStackTrace(e, this.Class.SimpleName));
                 throw;
             }
         }
@@ -143,13 +143,13 @@ namespace IxroRia
         /// </summary>
         void OnClickFuture(int position)
         {
-            var mMyCard = JsonConvert.SerializeObject(bets[position].thisBet, Formatting.None, DefaultSerializerSettings);
-            var mGame = JsonConvert.SerializeObject(bets[position].thisGame, Formatting.None, DefaultSerializerSettings);
-            var mMarket = JsonConvert.SerializeObject(bets[position].thisMarket, Formatting.None, DefaultSerializerSettings);
+            var cardJson = JsonConvert.SerializeObject(bets[position].thisBet, Formatting.None, DefaultSerializerSettings);
+            var gameJson = JsonConvert.SerializeObject(bets[position].thisGame, Formatting.None, DefaultSerializerSettings);
+            var marketJson = JsonConvert.SerializeObject(bets[position].thisMarket, Formatting.None, DefaultSerializerSettings);
             var intent = new Intent(activity, typeof(FutureBetBreakdownActivity));
-            intent.PutExtra(FutureBetBreakdownActivity.FUTURE_CARD_DATA_KEY, mMyCard);
-            intent.PutExtra(FutureBetBreakdownActivity.FUTURE_GAMES_DATA_KEY, mGame);
-            intent.PutExtra(FutureBetBreakdownActivity.FUTURE_MARKET_DATA_KEY, mMarket);
+            intent.PutExtra(FutureBetBreakdownActivity.FUTURE_CARD_DATA_KEY, cardJson);
+            intent.PutExtra(FutureBetBreakdownActivity.FUTURE_GAMES_DATA_KEY, gameJson);
+            intent.PutExtra(FutureBetBreakdownActivity.FUTURE_MARKET_DATA_KEY, marketJson);
             activity.StartActivity(intent);
         }
 
@@ -264,8 +264,8 @@ namespace IxroRia
                         break;
                     case 3:
                         Android.Util.Log.Debug(Class.SimpleName, "future");
-                        var hol = viewHolder as FutureGameDetailViewHolder;
-                        BindFutureBets(hol, position);
+                        var futureHolder = viewHolder as FutureGameDetailViewHolder;
+                        BindFutureBets(futureHolder, position);
                         return;
                     default:
                         break;
@@ -294,13 +294,13 @@ namespace IxroRia
                 // Walks every pick on every market of every card in this game, not just this card.
                 // Each pick overwrites the background and the lock button, so only the last pick
                 // in that order decides what is shown.
-                foreach (var picks in game.cards.SelectMany(card => card.markets, (card, market) => new { card, market })
+                foreach (var pick in game.cards.SelectMany(card => card.markets, (card, market) => new { card, market })
                                             .Where(c => c.market.user_picks != null)
                                             .SelectMany(c => c.market.user_picks, (c, pick) => pick))
                 {
                     // A pick with weight 2, or a won pick (result 1) on a settled list, is drawn
                     // as a locked bet: a green lock that cannot be tapped.
-                    if (picks.weight == 2 || (isResolved && picks.result == 1))
+                    if (pick.weight == 2 || (isResolved && pick.result == 1))
                     {
                         items.ItemView.SetBackgroundResource(Resource.Drawable.BackgroundLayout5);
                         items.lock_bet_button.Visibility = ViewStates.Visible;
@@ -477,10 +477,10 @@ namespace IxroRia
                 if (items.secondBet != null)
                     items.home_bet_value_tv.Text = items.secondBet.line;
 
-                // If the date does not parse, result stays DateTime.MinValue and the schedule
+                // If the date does not parse, gameDate stays DateTime.MinValue and the schedule
                 // still shows it. It is displayed in local time with the pattern "ddd M/d h:mm
                 // tt".
-                DateTime.TryParse(items.thisGame.date, out DateTime result);
+                DateTime.TryParse(items.thisGame.date, out DateTime gameDate);
 
                 
                 // The schedule line is shown only when no game detail fragment is attached,
@@ -488,7 +488,7 @@ namespace IxroRia
                 if (gameDetailFragment == null)
                 {
                     items.schedule.Visibility = ViewStates.Visible;
-                    items.schedule.Text = game.sport.ToUpper() + " | " + result.ToLocalTime().ToString("ddd M/d h:mm tt");
+                    items.schedule.Text = game.sport.ToUpper() + " | " + gameDate.ToLocalTime().ToString("ddd M/d h:mm tt");
                 }
 
                 // On a settled list, each side the user picked is highlighted, and the pick and
@@ -888,9 +888,9 @@ namespace IxroRia
 
         public void OnClick(View v)
         {
-            var mMyCard = JsonConvert.SerializeObject(bets[0], Formatting.None, DefaultSerializerSettings);
+            var betJson = JsonConvert.SerializeObject(bets[0], Formatting.None, DefaultSerializerSettings);
             var intent = new Intent(activity, typeof(BetBreakdownActivity));
-            intent.PutExtra(BetBreakdownActivity.DATA_KEY, mMyCard);
+            intent.PutExtra(BetBreakdownActivity.DATA_KEY, betJson);
             activity.StartActivity(intent);
         }
 
@@ -954,13 +954,13 @@ namespace IxroRia
                         Vibrate();
                         // Handler used to delay the animation and not hog the UI thread.
                         Android.OS.Handler handler = new Android.OS.Handler();
-                        Action doWhatever = new Action(() =>
+                        Action hideAnimation = new Action(() =>
                         {
                             constraintLayout.Visibility = ViewStates.Gone;
                         });
 
                         // set the time for when the handler should run.
-                        handler.PostDelayed(doWhatever, 1500); //1.5 seconds in milliseconds
+                        handler.PostDelayed(hideAnimation, 1500); //1.5 seconds in milliseconds
                     });
                     Toast.MakeText(activity, "Bet Locked", ToastLength.Short).Show();
                 }
@@ -1037,12 +1037,12 @@ namespace IxroRia
         /// </summary>
         public class MyOnClick : Java.Lang.Object, View.IOnClickListener
         {
-            private AndroidX.Fragment.App.FragmentActivity fragActivty;
+            private AndroidX.Fragment.App.FragmentActivity fragmentActivity;
             int pos;
             List<EBMyBetData> bets;
             public MyOnClick(int pos, AndroidX.Fragment.App.FragmentActivity activity, List<EBMyBetData> bets)
             {
-                fragActivty = activity;
+                fragmentActivity = activity;
                 this.pos = pos;
                 this.bets = bets;
             }
@@ -1050,14 +1050,14 @@ namespace IxroRia
             {
                 // Inside BetBreakdownActivity a tap does nothing, so the breakdown does not open
                 // itself again.
-                if (fragActivty is BetBreakdownActivity)
+                if (fragmentActivity is BetBreakdownActivity)
                 {
                     return;
                 }
-                var mMyCard = JsonConvert.SerializeObject(bets[pos], Newtonsoft.Json.Formatting.None, DefaultSerializerSettings);
-                var intent = new Intent(fragActivty, typeof(BetBreakdownActivity));
-                intent.PutExtra(BetBreakdownActivity.DATA_KEY, mMyCard);
-                fragActivty.StartActivity(intent);
+                var betJson = JsonConvert.SerializeObject(bets[pos], Newtonsoft.Json.Formatting.None, DefaultSerializerSettings);
+                var intent = new Intent(fragmentActivity, typeof(BetBreakdownActivity));
+                intent.PutExtra(BetBreakdownActivity.DATA_KEY, betJson);
+                fragmentActivity.StartActivity(intent);
             }
         }
     }

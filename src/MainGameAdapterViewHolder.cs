@@ -107,15 +107,15 @@ namespace IxroRia
 			spreadCard = new EBCard();
 			totalCard = new EBCard();
 			// Equals is called on stat, so a card with a null stat throws here.
-			List<EBCard> moneylineCard = ebGame.cards.Where(arg => arg.stat.Equals("moneyline")).ToList(); 
-			if (moneylineCard.Count > 0)
+			List<EBCard> moneylineCards = ebGame.cards.Where(arg => arg.stat.Equals("moneyline")).ToList(); 
+			if (moneylineCards.Count > 0)
 			{
-				moneyLineCard = moneylineCard[0];
+				moneyLineCard = moneylineCards[0];
 			}
-			List<EBCard> spread_card = ebGame.cards.Where(arg => arg.stat.Equals("spread")).ToList(); 
-			if (spread_card.Count > 0)
+			List<EBCard> spreadCards = ebGame.cards.Where(arg => arg.stat.Equals("spread")).ToList(); 
+			if (spreadCards.Count > 0)
 			{
-				spreadCard = spread_card[0];
+				spreadCard = spreadCards[0];
 			}
 			List<EBCard> totalCards = ebGame.cards.Where(arg => arg.stat.Equals("total")).ToList(); 
 			if (totalCards.Count > 0)

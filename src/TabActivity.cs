@@ -209,13 +209,13 @@ namespace IxroRia
         {
             string Hostname = System.Net.Dns.GetHostName();
 
-            System.Net.IPAddress[] IpA = System.Net.Dns.GetHostAddresses(Hostname);
+            System.Net.IPAddress[] addresses = System.Net.Dns.GetHostAddresses(Hostname);
 
             string IpAddress = string.Empty;
 
-            if (IpA != null && IpA[0] != null)
+            if (addresses != null && addresses[0] != null)
             {
-                IpAddress = IpA[0].ToString();        // First available IP Address IPv4 or IPv6.
+                IpAddress = addresses[0].ToString();        // First available IP Address IPv4 or IPv6.
             }
             else
             {
@@ -353,8 +353,8 @@ namespace IxroRia
 
             JallaTra.Core.Models.EBLogin mLogin = new JallaTra.Core.Models.EBLogin();
 
-            JallaTra.Core.Models.EBLoginUser mUserName_PW = new JallaTra.Core.Models.EBLoginUser();
-            mLogin.user = mUserName_PW;
+            JallaTra.Core.Models.EBLoginUser loginUser = new JallaTra.Core.Models.EBLoginUser();
+            mLogin.user = loginUser;
 
             mLogin.user.username = username;
             mLogin.user.password = password_text;

@@ -84,11 +84,11 @@ namespace IxroRia
 				.Transform(new Classes.Transformations.CircleTransformation(0, "000000"))
 				.Into(mAvatar);
 
-			var anameView = FindViewById<TextView>(Resource.Id.username);
+			var usernameView = FindViewById<TextView>(Resource.Id.username);
 
 			if (mUser != null)
 			{
-				anameView.Text = mUser.username;
+				usernameView.Text = mUser.username;
 			}
 
 			var streak_tv = FindViewById<TextView>(Resource.Id.streak_tv);

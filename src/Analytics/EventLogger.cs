@@ -39,7 +39,7 @@ namespace IxroRia.Analytics
             // Every event carries sport, site, sign-in and premium flags read from DataManager at
             // call time, so they reflect the current preference rather than the one at screen
             // open.
-            string preferedSport = DataManager.Manager.PreferredSport.Hashtag;
+            string preferredSport = DataManager.Manager.PreferredSport.Hashtag;
             string preferredSite = DataManager.Manager.PreferredSite.Name;
             bool isLoggedIn = DataManager.Manager.thisUser != null;
 			bool isPremiumUser = DataManager.Manager.hasAnyIncentives();
@@ -47,7 +47,7 @@ namespace IxroRia.Analytics
 			// cast to int before lookup.
 			bool isLHQXPremiumUser = DataManager.Manager.hasLHQproductBySiteAndSport((int)DataManager.Manager.PreferredSite.Id, (int)DataManager.Manager.PreferredSport.Id);
            
-            firebaseBundle.PutString(SPORT_KEY, preferedSport);
+            firebaseBundle.PutString(SPORT_KEY, preferredSport);
             firebaseBundle.PutString(SITE_KEY, preferredSite);
             firebaseBundle.PutBoolean(LOGGED_IN_KEY,isLoggedIn);
             firebaseBundle.PutBoolean(PREMIUM_KEY,isPremiumUser);

@@ -224,13 +224,13 @@ namespace IxroRia.UserProfile
             var currentStreak = 0;
             var oppCurrentStreak = 0;
             var foundLoss = false;
-            var removeIndex = new List<EBMyBetData>();
+            var keptBets = new List<EBMyBetData>();
             foreach (var myBet in myBets)
             {
-                foreach (var user__pick in myBet.thisBet.markets.Where(market => market.user_picks != null)
+                foreach (var userPicks in myBet.thisBet.markets.Where(market => market.user_picks != null)
                     .Select(market => market.user_picks))
                 {
-                    foreach (var userPick in user__pick)
+                    foreach (var userPick in userPicks)
                     {
                         // Bets are walked newest first, and the streak ends at the first losing
                         // pick. The game holding that loss and every older game are dropped, so
@@ -258,11 +258,10 @@ namespace IxroRia.UserProfile
                 if (foundLoss)
                     break;
 
-                removeIndex.Add(myBet);
+                keptBets.Add(myBet);
             }
 
-            // removeIndex holds the games that are kept, not the ones removed.
-            myBets = removeIndex;
+            myBets = keptBets;
             mAdapter = new GameDetailAdapter(Activity, new List<EBMyBetData>(), true);
             mRecyclerView.SetAdapter(mAdapter);
             mLayoutManager = new LinearLayoutManager(Activity, LinearLayoutManager.Vertical, false);
@@ -281,18 +280,18 @@ namespace IxroRia.UserProfile
             // Every fetch overwrites currentStreak with lockbets. The ALL and sport paths fetch
             // with lockbets false, which clears the streak flag the menu handler set.
             currentStreak = lockbets;
-            var eveBetData = new EBBetData();
+            var betData = new EBBetData();
             try
             {
                 // Users with no groups get a login prompt and a null result instead of a request.
                 // Callers treat null as an empty list.
                 if (mUser.groups.Count > 0)
                 {
-                    eveBetData = DataManager.Manager.getResolvedBets("all", mUser.id, page, lockbets, all);
+                    betData = DataManager.Manager.getResolvedBets("all", mUser.id, page, lockbets, all);
                     // A non-200 status is treated as an expired session. A new token is fetched
                     // and the saved credentials are used to sign in again, then the request is
                     // retried once. The retried result is returned whatever its status.
-                    if (eveBetData.status != 200)
+                    if (betData.status != 200)
                     {
                         // .Result blocks the calling thread until the token task finishes; the
                         // callers run this method off the UI thread.
@@ -301,10 +300,10 @@ namespace IxroRia.UserProfile
                         var password = _settingsManager.Read<string>("PASSWORD");
                         if (username != null && password != null)
                             Task<bool>.Run(() => _authUtils.login(username, password)).Wait();
-                        eveBetData = DataManager.Manager.getResolvedBets("all", mUser.id, page, lockbets, all);
+                        betData = DataManager.Manager.getResolvedBets("all", mUser.id, page, lockbets, all);
                     }
 
-                    return eveBetData;
+                    return betData;
                 }
 
                 Activity.RunOnUiThread(() =>

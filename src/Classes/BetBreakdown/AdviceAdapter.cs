@@ -153,19 +153,19 @@ namespace IxroRia.Classes.BetBreakdown
                 bool flagResult = await Task.Run(async () => await Utils.SendFlag(myAdvice));
                 if (flagResult)
                 {
-                    AlertDialog errorDialog = null;
+                    AlertDialog completeDialog = null;
                     AlertDialog.Builder completeAlert = new AlertDialog.Builder(act);
                     completeAlert.SetTitle("Complete");
                     completeAlert.SetNeutralButton("Ok", (object o, DialogClickEventArgs eventArgs) =>
                     {
-                        errorDialog.Dismiss();
+                        completeDialog.Dismiss();
                     });
                     // The dialog is built here but shown on the UI thread, together with hiding
                     // the progress bar.
-                    errorDialog = completeAlert.Create();
+                    completeDialog = completeAlert.Create();
                     act.RunOnUiThread(() =>
                     {
-                        errorDialog.Show();
+                        completeDialog.Show();
                         act.mProgressBar.Visibility = ViewStates.Gone;
                     });
                 }

@@ -409,42 +409,42 @@ namespace IxroRia.Classes.UI.Games
                     // secondBet. Any other value places nothing.
                     if (direction == ItemTouchHelper.Right)
                     {
-                        var status = await Task.Run(async () => { return await Utils.CreatePick(firstBet, mCard, mGame); });
-                        // A null status or a 200 only rebinds the row. A returned market means the
+                        var result = await Task.Run(async () => { return await Utils.CreatePick(firstBet, mCard, mGame); });
+                        // A null result or a 200 only rebinds the row. A returned market means the
                         // line moved, and the user is offered that market instead.
-                        if (status == null)
+                        if (result == null)
                             mAdapter?.NotifyItemChanged(pos);
-                        else if (status.market != null)
+                        else if (result.market != null)
                         {
-                            ShowOtherMarketOffer(status.market, pos);
+                            ShowOtherMarketOffer(result.market, pos);
                         }
-                        else if (status.status == 200)
+                        else if (result.status == 200)
                         {
                             mAdapter?.NotifyItemChanged(pos);
                         }
                         else
                         {
-                            showErrorMessage(status.message);
+                            showErrorMessage(result.message);
                         }
                     }
 
                     if (direction == ItemTouchHelper.Left)
                     {
-                        var status = await Task.Run(async () => { return await Utils.CreatePick(secondBet, mCard, mGame); });
+                        var result = await Task.Run(async () => { return await Utils.CreatePick(secondBet, mCard, mGame); });
 
-                        if (status == null)
+                        if (result == null)
                             mAdapter?.NotifyItemChanged(pos);
-                        else if (status.market != null)
+                        else if (result.market != null)
                         {
-                            ShowOtherMarketOffer(status.market, pos);
+                            ShowOtherMarketOffer(result.market, pos);
                         }
-                        else if (status.status == 200)
+                        else if (result.status == 200)
                         {
                             mAdapter?.NotifyItemChanged(pos);
                         }
                         else
                         {
-                            showErrorMessage(status.message);
+                            showErrorMessage(result.message);
                         }
                     }
                 }
@@ -508,26 +508,26 @@ namespace IxroRia.Classes.UI.Games
                     mProgressBar.Visibility = ViewStates.Visible;
                 });
 
-                var status = await task;
+                var result = await task;
 
                 Activity.RunOnUiThread(() =>
                 {
                     mProgressBar.Visibility = ViewStates.Gone;
                 });
 
-                if (status == null)
+                if (result == null)
                     mAdapter?.NotifyItemChanged(pos);
-                else if (status.market != null)
+                else if (result.market != null)
                 {
-                    ShowOtherMarketOffer(status.market, pos);
+                    ShowOtherMarketOffer(result.market, pos);
                 }
-                else if (status.status == 200)
+                else if (result.status == 200)
                 {
                     mAdapter?.NotifyItemChanged(pos);
                 }
                 else
                 {
-                    showErrorMessage(status.message);
+                    showErrorMessage(result.message);
                 }
             });
             builder.SetNegativeButton("Cancel", delegate (object sender, DialogClickEventArgs args) {

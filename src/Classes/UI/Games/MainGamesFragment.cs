@@ -186,7 +186,7 @@ namespace IxroRia.Classes.UI.Games
                 // This is the stored count of hint animations already shown. Zero means the first
                 // visit, which plays at full length. Any higher value plays each hint at half its
                 // duration.
-                var shouldAnimate = PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context).GetInt(Constants.ANIMATION_VIEW_COUNT, 0);
+                var animationCount = PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context).GetInt(Constants.ANIMATION_VIEW_COUNT, 0);
 
                 // Row 0 exists only after setupAdapter has attached a layout manager and laid out
                 // the list. Before that, this global layout pass does nothing and the listener
@@ -206,7 +206,7 @@ namespace IxroRia.Classes.UI.Games
                     mStartupLayout1.Visibility = ViewStates.Visible;
                     var view = mCurrentGamesLayoutManager.FindViewByPosition(0);
                     var translate = AnimationUtils.LoadAnimation(Activity, Resource.Animation.startup_translate_away_from_view_1);
-                    if (shouldAnimate > 0)
+                    if (animationCount > 0)
                     {
                         translate.Duration = translate.Duration / 2;
                     }
@@ -237,7 +237,7 @@ namespace IxroRia.Classes.UI.Games
                     {
                         a.SetAnimationListener(this);
                     }
-                    if (shouldAnimate > 0)
+                    if (animationCount > 0)
                     {
                         animation.Duration = animation.Duration / 2;
                     }
@@ -542,8 +542,8 @@ namespace IxroRia.Classes.UI.Games
             // as long as SHOW_TUTORIAL is set.
             if (SettingsManager.Read<bool>("SHOW_TUTORIAL"))
             {
-                var dialog = new SharpBetTutorialFragment(JsonConvert.SerializeObject(new EBMyBetData { thisGame = game, thisBet = card }, DefaultSerializerSettings));
-                Activity.SupportFragmentManager.BeginTransaction().Add(Resource.Id.main_content, dialog).AddToBackStack(null)
+                var tutorialFragment = new SharpBetTutorialFragment(JsonConvert.SerializeObject(new EBMyBetData { thisGame = game, thisBet = card }, DefaultSerializerSettings));
+                Activity.SupportFragmentManager.BeginTransaction().Add(Resource.Id.main_content, tutorialFragment).AddToBackStack(null)
                     .Commit();
             }
 

@@ -94,9 +94,9 @@ namespace IxroRia.Classes.UI.More
             // A failed request yields an empty list and a body of "null" deserializes to null;
             // both count as zero and the tap does nothing, as it does once the screen has been
             // left while the download ran.
-            var kount = articleItemsList?.Count ?? 0;
+            var count = articleItemsList?.Count ?? 0;
 
-            if (kount == 0 || this.Activity == null)
+            if (count == 0 || this.Activity == null)
             {
                 return;
             }

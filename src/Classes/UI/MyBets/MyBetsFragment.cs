@@ -614,11 +614,11 @@ namespace IxroRia.Classes.UI.MyBets
                 var main = (TabActivity)Activity;
                 // The outer Task.Run is blocked on right away. This method must not run on the UI
                 // thread.
-                EBUserRoot myData = Task.Run(() => 
+                EBUserRoot userRoot = Task.Run(() => 
                 {
                     return DataManager.Manager.getUser(user_id);
                 }).Result;
-                if (myData == null || myData.status != 200)
+                if (userRoot == null || userRoot.status != 200)
                 {
                     DataManager.Manager.obreRaUser = Task.Run(async () =>
                     {
@@ -633,14 +633,14 @@ namespace IxroRia.Classes.UI.MyBets
                             return await main.login(username, password);
                         }).Wait();
                     }
-                    myData = Task.Run(() => 
+                    userRoot = Task.Run(() => 
                         {
                             return DataManager.Manager.getUser(user_id);
                         }).Result;
                 }
                 // Only the first record is used. Nothing is written when there is none, so the
                 // line keeps its earlier text.
-                var record = myData?.data?.records != null && myData.data.records.Count > 0 ? myData.data.records[0] : null;
+                var record = userRoot?.data?.records != null && userRoot.data.records.Count > 0 ? userRoot.data.records[0] : null;
                 Activity.RunOnUiThread(() => {
                     if (record != null)
                     {
