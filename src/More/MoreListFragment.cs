@@ -98,9 +98,9 @@ namespace IxroRia.More
 
             // The item is passed as JSON text in the intent extra, so the detail screen must
             // deserialize it back.
-            var serializeObject = JsonConvert.SerializeObject(result[0]);
+            var itemJson = JsonConvert.SerializeObject(result[0]);
             Intent intent = new Intent(Activity, typeof(ArticleDetailActivity));
-            intent.PutExtra(ArticleDetailActivity.DATA_OBJECT_KEY, serializeObject);
+            intent.PutExtra(ArticleDetailActivity.DATA_OBJECT_KEY, itemJson);
             Activity.StartActivity(intent);
         }
 

@@ -137,17 +137,17 @@ namespace IxroRia.Utilities
                     return response;
                 } catch (Exception e) {
                     Log.Debug("AuthUtils", "err = " + e.ToString());
-                    System.Net.WebResponse _WebResponse = (e as System.Net.WebException)?.Response;
+                    System.Net.WebResponse webResponse = (e as System.Net.WebException)?.Response;
                 
                     
                     HttpResponseMessage returnResponse = new HttpResponseMessage(System.Net.HttpStatusCode.ServiceUnavailable);
-                    if ( _WebResponse == null ) {
+                    if ( webResponse == null ) {
                         returnResponse.Content = new StringContent(e.Message);
                         return returnResponse;
                     }
-                    returnResponse.Content = new StringContent(_WebResponse.ToString());
+                    returnResponse.Content = new StringContent(webResponse.ToString());
 
-                     using (var reader = new System.IO.StreamReader(_WebResponse.GetResponseStream()))
+                     using (var reader = new System.IO.StreamReader(webResponse.GetResponseStream()))
                     {
                         string responseBody = reader.ReadToEnd();
                         ErrorObject errors = JsonConvert.DeserializeObject<ErrorObject>(responseBody, DefaultSerializerSettings);

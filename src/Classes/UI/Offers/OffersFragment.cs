@@ -83,7 +83,7 @@ namespace IxroRia.Classes.UI.Offers
                 Activity.RunOnUiThread(() => {
                     mProgressBar.SetVisibility(ViewStates.Visible);
                 });
-                var result = await GetOffers();
+                await GetOffers();
             }
             mStateText.SetText(_settingsManager.Read<string>("STATE"));
             // Handlers are removed before being added because OnResume runs on every return to the
@@ -112,7 +112,7 @@ namespace IxroRia.Classes.UI.Offers
                 mProgressBar.SetVisibility(ViewStates.Gone);
                 Toast.MakeText(Activity, "state not available", ToastLength.Short).Show();
                 return;
-            };
+            }
             var offersPagerAdapter = new OffersPagerAdapter(ChildFragmentManager);
             offersPagerAdapter.SetOffers(mSportsBettingRootObject.stateOffers[index].offers);
             mViewPager.Adapter = offersPagerAdapter;
